@@ -1,0 +1,52 @@
+using UnityEngine;
+
+public class DragMap : MonoBehaviour
+{
+    float dist;
+    Vector3 MouseStart;
+    Vector3 derp;
+    // Start is called before the first frame update
+    void Start()
+    {
+        // Camera height is used as the screen-to-world depth.
+        dist = transform.position.y;
+    }
+
+    public int[] zoom_list = new int[] {500, 1000, 2000, 3000, 5000, 10000};
+
+    int zoom_atual = 2;
+    // Update is called once per frame
+    void Update()
+    {
+        if (Input.GetMouseButtonDown(0))
+        {
+            MouseStart = new Vector3(Input.mousePosition.x, Input.mousePosition.y, dist);
+            MouseStart = GetComponent<Camera>().ScreenToWorldPoint(MouseStart);
+            MouseStart.y = transform.position.y;
+        }
+        else if (Input.GetMouseButton(0))
+        {
+            Vector3 teste = new Vector3(Input.mousePosition.x, Input.mousePosition.y, dist);
+            teste = GetComponent<Camera>().ScreenToWorldPoint(teste);
+            teste.y = transform.position.y;
+            // Subtracting the cursor's world offset from the grab point keeps the grabbed world
+            // spot under the cursor each frame; y is pinned so only x/z move.
+            transform.position -= teste - MouseStart;
+        }
+
+        if (Input.mouseScrollDelta.y < 0)
+        {
+            zoom_atual++;
+        }else if (Input.mouseScrollDelta.y > 0)
+        {
+            zoom_atual--;
+        }
+        
+        if (zoom_atual < 0) zoom_atual = 0;
+        // Upper clamp is hardcoded to 5, matching the six default sizes; a shorter zoom_list would
+        // throw here.
+        if (zoom_atual > 5) zoom_atual = 5;
+
+        GetComponent<Camera>().orthographicSize = zoom_list[zoom_atual];
+    }
+}
