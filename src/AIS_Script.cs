@@ -159,11 +159,11 @@ public class AIS_Script : MonoBehaviour
             pos_click = new Vector3(pos_click.x, 0, pos_click.z);
             float img_x = GetComponent<Raycast_Radar_Script>().offset_img_x;
             float img_z = GetComponent<Raycast_Radar_Script>().offset_img_y;
-            float cos = Mathf.Cos(camera_radar.transform.eulerAngles.y * Mathf.Deg2Rad);
-            float sin = Mathf.Sin(camera_radar.transform.eulerAngles.y * Mathf.Deg2Rad);
+            float cos_click = Mathf.Cos(camera_radar.transform.eulerAngles.y * Mathf.Deg2Rad);
+            float sin_click = Mathf.Sin(camera_radar.transform.eulerAngles.y * Mathf.Deg2Rad);
 
             //correcao da rotacao do pitch
-            pos_click = new Vector3(pos_click.x - (img_x * cos) - (img_z * sin), 0, pos_click.z - (img_z * cos) - (img_x * -sin));
+            pos_click = new Vector3(pos_click.x - (img_x * cos_click) - (img_z * sin_click), 0, pos_click.z - (img_z * cos_click) - (img_x * -sin_click));
 
             // Markers are placed only inside the current radar range around the ownship.
             if (Vector3.Distance(new Vector3(pos_click.x + img_x, 0, pos_click.z + img_z), GetComponent<Raycast_Radar_Script>().navio.transform.position) < GetComponent<Raycast_Radar_Script>().range_list[GetComponent<Raycast_Radar_Script>().range_atual])
