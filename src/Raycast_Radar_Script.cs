@@ -94,7 +94,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
     public float[] range_list = {115f, //115m
                            231f, //231m
                            463f, //463m
-                           1389f, //1389m
+                           694f, //694m
                            926f, //926m
                            1389f, //1389m
                            2778f, //2778m
