@@ -527,8 +527,10 @@ public class Raycast_Radar_Script : MonoBehaviour {
         }
 
 
-        float navio_x = navio.transform.position.x - gps_scripts.pos_gps.x;
-        float navio_z = navio.transform.position.z - gps_scripts.pos_gps.z;
+        // Until a fix sets pos_gps it keeps its (-1,-1,-1) default: the ship then has no offset from it.
+        bool sem_gps = gps_scripts.pos_gps == new Vector3(-1, -1, -1);
+        float navio_x = sem_gps ? 0 : navio.transform.position.x - gps_scripts.pos_gps.x;
+        float navio_z = sem_gps ? 0 : navio.transform.position.z - gps_scripts.pos_gps.z;
         // The cursor world point is moved back by the off-centre offset and by the ship's
         // displacement from the GPS position before conversion to latitude and longitude.
         string[] converted_txt = Biblioteca_Utilidades.converter_xz_Lat_Long(new Vector3(mouse_world_pos.x - offset_img_x * cos_graus - offset_img_y * sin_graus-navio_x, 0, mouse_world_pos.z - offset_img_y * cos_graus - offset_img_x * -sin_graus-navio_z), GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
@@ -547,9 +549,8 @@ public class Raycast_Radar_Script : MonoBehaviour {
 
 
         string[] converted_lat = { "", "" };
-        // The GPS position is used when one is set; a zero vector falls back to the ship's scene
-        // position.
-        if (gps_scripts.pos_gps != Vector3.zero) {
+        // The GPS position is used once a fix has set it; before that, the ship's scene position.
+        if (!sem_gps) {
             converted_lat = Biblioteca_Utilidades.converter_xz_Lat_Long(gps_scripts.pos_gps, GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
         } else {
             converted_lat = Biblioteca_Utilidades.converter_xz_Lat_Long(navio.transform.position, GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
