@@ -1386,8 +1386,8 @@ public class Raycast_Radar_Script : MonoBehaviour {
         }
 
         string[] texto_readed = Biblioteca_Utilidades.abrir_txt("config.txt");
-        texto_readed[0] = GetComponent<TCP_Client>().Host;
-        texto_readed[1] = GetComponent<TCP_Client>().Port.ToString();
+        texto_readed[0] = GetComponent<TCP_Client>().Host + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Host;
+        texto_readed[1] = GetComponent<TCP_Client>().Port.ToString() + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Port.ToString();
         texto_readed[2] = GetComponent<Geolocalidade_Script>().seletor_localidade.value.ToString();
         texto_readed[3] = fator_escala.ToString();
         System.IO.File.WriteAllLines("config.txt", texto_readed);
@@ -1402,8 +1402,8 @@ public class Raycast_Radar_Script : MonoBehaviour {
         GetComponent<Geolocalidade_Script>().lat_base = lat_base;
 
         string[] texto_readed = Biblioteca_Utilidades.abrir_txt("config.txt");
-        texto_readed[0] = GetComponent<TCP_Client>().Host;
-        texto_readed[1] = GetComponent<TCP_Client>().Port.ToString();
+        texto_readed[0] = GetComponent<TCP_Client>().Host + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Host;
+        texto_readed[1] = GetComponent<TCP_Client>().Port.ToString() + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Port.ToString();
         texto_readed[2] = GetComponent<Geolocalidade_Script>().seletor_localidade.value.ToString();
         texto_readed[3] = fator_escala.ToString();
         for (int i = 0; i < texto_readed.Length; i++) {
@@ -1428,8 +1428,8 @@ public class Raycast_Radar_Script : MonoBehaviour {
         GetComponent<Geolocalidade_Script>().lat_base = lat_base;
 
         string[] texto_readed = Biblioteca_Utilidades.abrir_txt("config.txt");
-        texto_readed[0] = GetComponent<TCP_Client>().Host;
-        texto_readed[1] = GetComponent<TCP_Client>().Port.ToString();
+        texto_readed[0] = GetComponent<TCP_Client>().Host + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Host;
+        texto_readed[1] = GetComponent<TCP_Client>().Port.ToString() + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Port.ToString();
         texto_readed[2] = GetComponent<Geolocalidade_Script>().seletor_localidade.value.ToString();
         texto_readed[3] = fator_escala.ToString();
         for (int i = 0; i < texto_readed.Length; i++) {
