@@ -1515,6 +1515,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
             valor = valor.Replace(",", ".");
         }
         passo = float.Parse(valor);
+        version = Biblioteca_Utilidades.abrir_txt("version.txt");
         version[1] = (passo).ToString();
         System.IO.File.WriteAllLines("version.txt", version);
     }
@@ -1527,6 +1528,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
             valor = valor.Replace(",", ".");
         }
         ganho_radar = int.Parse(valor);
+        version = Biblioteca_Utilidades.abrir_txt("version.txt");
         version[0] = (ganho_radar).ToString();
         System.IO.File.WriteAllLines("version.txt", version);
     }
@@ -1539,6 +1541,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
             ganho_slider.maxValue = 8;
             ganho_slider.value = 2;
         }
+        version = Biblioteca_Utilidades.abrir_txt("version.txt");
         version[2] = (versao.value).ToString();
         System.IO.File.WriteAllLines("version.txt", version);
     }
@@ -1550,6 +1553,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
             valor = valor.Replace(",", ".");
         }
         altura_radar = int.Parse(valor);
+        version = Biblioteca_Utilidades.abrir_txt("version.txt");
         version[3] = (altura_radar).ToString();
         System.IO.File.WriteAllLines("version.txt", version);
     }
