@@ -589,19 +589,18 @@ public class AIS_Script : MonoBehaviour
                 float distancia_antiga = 0;
                 int n_minutos = 10;
                 // Steps ahead one minute per iteration: knots times 0.514444 gives metres per
-                // second, and the product with i is treated as the displacement after i minutes in
-                // this loop. The limit grows while the distance keeps falling, so the search
-                // continues until the distance rises again after minute 5.
+                // second, times 60 the metres per minute. The limit grows while the distance keeps
+                // falling, so the search continues until the distance rises again after minute 5.
                 for (int i = 1; i < n_minutos; i++)
                 {
                     referencia.transform.position = ownship.transform.position;
                     referencia.transform.eulerAngles = new Vector3(0, cog_navio_1, 0);
-                    referencia.transform.Translate(0, 0, sog_navio_2 * 0.514444f * i * sinal);
+                    referencia.transform.Translate(0, 0, sog_navio_2 * 0.514444f * 60 * i * sinal);
                     Vector3 pos_navio1 = referencia.transform.position;
 
                     referencia.transform.position = pos_alvo;
                     referencia.transform.eulerAngles = new Vector3(0, cog_navio_2, 0);
-                    referencia.transform.Translate(0, 0, sog_navio_1 * 0.514444f * i * sinal);
+                    referencia.transform.Translate(0, 0, sog_navio_1 * 0.514444f * 60 * i * sinal);
                     float nova_distancia = Vector3.Distance(referencia.transform.position, pos_navio1);
 
                     if (nova_distancia < menor_distancia)
