@@ -275,7 +275,7 @@ public class Click_Alvo_Script : MonoBehaviour
             List<GameObject> navios_temp = manager.GetComponent<AIS_Script>().alvo_list;
             for (int i = 0; i < navios_temp.Count; i++)
             {
-                if (navios_temp[i].GetComponent<Click_Alvo_Script>().ais_relacionado == gameObject)
+                if (navios_temp[i].GetComponent<Click_Alvo_Script>().ais_relacionado == gameObject && !navios_temp[i].GetComponent<Click_Alvo_Script>().ativo)
                 {
                     navios_temp[i].GetComponent<Click_Alvo_Script>().preencher_tabela();
                 }
