@@ -76,17 +76,19 @@ public static class Cena
         Transform eco = Novo("Eco", Novo("Ecos", navio.transform).transform).transform;
         for (int i = -1; i <= 1; i++) Marcado("Ship_Echo", eco).transform.localPosition = new Vector3(0, 0, 20 * i);
 
-        // Linhas que seguem o navio: anéis (sob "Aneis", desenhados no espaço local), linha de proa, EBL/VRM
+        // Linhas que seguem o navio: anéis (sob "Aneis", desenhados no espaço local), linha de proa
         Transform aneis = Novo("Aneis", navio.transform).transform;
         lc.aneis = new LineRenderer[6];
         for (int i = 0; i < 6; i++) (lc.aneis[i] = Linha("anel", aneis, 0, false)).gameObject.SetActive(false);   // Start os liga
         lc.linha_proa = Linha("linha_proa", navio.transform, 2, false);
         lc.onwship_reference = Novo("onwship_reference", navio.transform);
-        lc.ebl_vrm_reference = Novo("ebl_vrm_reference", navio.transform);
+        // EBL/VRM no espaço local de uma referência fora do navio: Lines_Control gira o deslocamento dela e põe a
+        // posição do navio nos pontos (e move o transform de cada linha para o ponto fora do centro)
+        lc.ebl_vrm_reference = Novo("ebl_vrm_reference", null);
         Transform ev = lc.ebl_vrm_reference.transform;
-        lc.ebl1 = Linha("ebl1", ev, 0); lc.ebl2 = Linha("ebl2", ev, 0);
-        lc.vrm1 = Linha("vrm1", ev, 2); lc.vrm2 = Linha("vrm2", ev, 2);
-        lc.ebl1_center = Linha("ebl1_center", ev, 5); lc.ebl2_center = Linha("ebl2_center", ev, 5);
+        lc.ebl1 = Linha("ebl1", ev, 0, false); lc.ebl2 = Linha("ebl2", ev, 0, false);
+        lc.vrm1 = Linha("vrm1", ev, 2, false); lc.vrm2 = Linha("vrm2", ev, 2, false);
+        lc.ebl1_center = Linha("ebl1_center", ev, 5, false); lc.ebl2_center = Linha("ebl2_center", ev, 5, false);
 
         // Escala de marcações: raios nivelados a 6000 m acima do centro acham a faixa do anel (camada 8)
         ro.referencia = Novo("referencia", navio.transform);
@@ -116,6 +118,8 @@ public static class Cena
         g.chuva_wave = Novo("chuva_wave", null, typeof(TCP_Client)).GetComponent<TCP_Client>();
         g.chuva_wave.enabled = false;
         g.contorno_navio = Novo("contorno_navio", null, typeof(MeshRenderer));
+        g.navio_pequeno = new Material();
+        g.navio_grande = new Material();
         Racon_Script racon = Novo("Racon", null, typeof(Racon_Script)).GetComponent<Racon_Script>();
         racon.transform.position = new Vector3(800, 0, -800);
         racon.racon = Marcado("Racon", racon.transform, typeof(SphereCollider));
@@ -242,6 +246,11 @@ public static class Cena
         Click_Alvo_Script c = p.GetComponent<Click_Alvo_Script>();
         c.nome_txt = Novo("nome_txt", p.transform, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         c.marca_ativo = Novo("marca_ativo", p.transform, typeof(RectTransform), typeof(Image));
+        // O símbolo de cada estado e o botão que seleciona a marca (preenche a tabela)
+        c.aquisicao = new Sprite { name = "aquisicao" };
+        c.valido = new Sprite { name = "valido" };
+        ((RectTransform)p.transform).sizeDelta = new Vector2(30, 30);
+        p.AddComponent<Button>().onClick.AddListener(c.preencher_tabela);
         return Prefab(p);
     }
 

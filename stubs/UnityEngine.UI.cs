@@ -1,4 +1,4 @@
-// Stand-in written for this project: replaces Unity's UnityEngine.UI package (Graphic, Image, Slider, Toggle)
+// Stand-in written for this project: replaces Unity's UnityEngine.UI package (Graphic, Image, Slider, Toggle, Button)
 // with the members the scripts in src/ use and the host needs to build and drive widgets.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -43,6 +43,32 @@ namespace UnityEngine.UI
         {
             get { return m_IsOn; }
             set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
+        }
+    }
+
+    /// <summary>As the event system does: the topmost (last made) active button under the mouse takes a left press,
+    /// and a release over the same button fires onClick. Its rect is sizeDelta around its position, in screen pixels.</summary>
+    public class Button : UIBehaviour
+    {
+        public UnityEvent onClick = new UnityEvent();
+        static Button pressionado;
+
+        void Update()
+        {
+            if (Input.GetMouseButtonDown(0)) pressionado = Sob();
+            if (Input.GetMouseButtonUp(0) && pressionado == this && Sob() == this) onClick.Invoke();
+        }
+
+        static Button Sob()
+        {
+            Button topo = null;
+            foreach (Button b in FindObjectsOfType<Button>())
+            {
+                Vector3 d = Input.mousePosition - b.transform.position;
+                Vector2 m = ((RectTransform)b.transform).sizeDelta / 2;
+                if (Mathf.Abs(d.x) <= m.x && Mathf.Abs(d.y) <= m.y) topo = b;
+            }
+            return topo;
         }
     }
 }
