@@ -128,6 +128,8 @@ public static class Program
                 acoes.Enqueue(() => { HostInput.MouseUp(0); HostInput.MouseDown(0); });
                 acoes.Enqueue(() => HostInput.MouseUp(0));
                 return null;
+            case "mousedown": HostInput.MouseDown(int.Parse(p[1])); return null;
+            case "mouseup": HostInput.MouseUp(int.Parse(p[1])); return null;
             case "scroll": HostInput.scroll = float.Parse(p[1], inv); return null;
             case "key":
                 KeyCode k = Enum.Parse<KeyCode>(p[1]);
