@@ -368,6 +368,42 @@ namespace Radar.Tests
             }
         }
 
+        // Um alvo manual válido ligado a um navio sai como $RATLL com a posição do navio e o checksum NMEA
+        [Fact]
+        public void A_simulacao_serve_TLL_do_alvo_manual_valido()
+        {
+            int porta = IniciarSimulacao();
+            AIS_Script ais = cena.Script<AIS_Script>();
+            try
+            {
+                ajuste.pos_atual = new Vector3(0, 0, 600);
+                geo.criar_npc("TLLG4;710000071;90;20;0;0;0;;True");
+                Ship_Script npc = geo.navios_npc[0].GetComponent<Ship_Script>();
+                using TcpClient cliente = new TcpClient("127.0.0.1", porta);
+                Program.Executar("call Ajuste_Simulacao iniciar_sim");
+                radar.stand_by = false;
+                cena.Passos(2);
+                // Clique longo (> 2,5 s) sobre o navio adquire o alvo; 15 s depois ele fica válido
+                HostInput.mousePosition = radar.main_camera.WorldToScreenPoint(npc.transform.position);
+                HostInput.MouseDown(0);
+                cena.Passos(1);
+                System.Threading.Thread.Sleep(2600);
+                cena.Passos(1);
+                HostInput.MouseUp(0);
+                cena.Passos(2);
+                Click_Alvo_Script alvo = ais.alvo_list[0].GetComponent<Click_Alvo_Script>();
+                alvo.tempo_alvo = DateTime.Now.AddSeconds(-16);
+                StringBuilder recebido = new StringBuilder();
+                Ate(() => Ler(cliente, recebido).Contains("$RATLL"));
+                string tll = recebido.ToString().Split("\r\n").FirstOrDefault(l => l.StartsWith("$RATLL")) ?? recebido.ToString();
+                Func<string, string> ddmm = t => t.Replace("º", "").Split('\'')[0];
+                Assert.StartsWith("$RATLL," + alvo.nome_txt.text + "," + ddmm(npc.lat_txt) + ",S," + ddmm(npc.long_txt) + ",W,", tll);
+                string[] partes = tll.Substring(1).Split('*');
+                Assert.Equal(partes[0].Aggregate(0, (x, ch) => x ^ ch).ToString("X2"), partes[1]);
+            }
+            finally { Encerrar(); }
+        }
+
         // Server (issue 5): o que um cliente envia chega a ultima_msg; fechar e reiniciar volta a atender
         [Fact]
         public void Server_recebe_do_cliente_e_reinicia_depois_de_fechar()
