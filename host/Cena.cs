@@ -72,9 +72,9 @@ public static class Cena
         r.navio = g.navio = ais.ownship = lc.ownship_real = navio;
         r.main_camera = ais.main_camera = cam;
         g.main_camera = ro.main_camera = cam.gameObject;
-        // Eco do navio próprio: pontos com pai e avô (Start desliga o avô)
-        Transform eco = Novo("Eco", Novo("Ecos", navio.transform).transform).transform;
-        for (int i = -1; i <= 1; i++) Marcado("Ship_Echo", eco).transform.localPosition = new Vector3(0, 0, 20 * i);
+        // A imagem da persistência (thread_img) é de 720×540, 4:3 como o canvas e a janela
+        r.img_x = 720;
+        r.img_y = 540;
 
         // Linhas que seguem o navio: anéis (sob "Aneis", desenhados no espaço local), linha de proa
         Transform aneis = Novo("Aneis", navio.transform).transform;
@@ -82,6 +82,9 @@ public static class Cena
         for (int i = 0; i < 6; i++) (lc.aneis[i] = Linha("anel", aneis, 0, false)).gameObject.SetActive(false);   // Start os liga
         lc.linha_proa = Linha("linha_proa", navio.transform, 2, false);
         lc.onwship_reference = Novo("onwship_reference", navio.transform);
+        // Eco do navio próprio: pontos com pai e avô (Start desliga o avô), no lugar do navio na imagem
+        Transform eco = Novo("Eco", Novo("Ecos", lc.onwship_reference.transform).transform).transform;
+        for (int i = -1; i <= 1; i++) Marcado("Ship_Echo", eco).transform.localPosition = new Vector3(0, 0, 20 * i);
         // EBL/VRM no espaço local de uma referência fora do navio: Lines_Control gira o deslocamento dela e põe a
         // posição do navio nos pontos (e move o transform de cada linha para o ponto fora do centro)
         lc.ebl_vrm_reference = Novo("ebl_vrm_reference", null);
@@ -105,11 +108,13 @@ public static class Cena
         ((RectTransform)canvas.transform).sizeDelta = new Vector2(1600, 1200);
         r.canvas_1 = ro.canvas_1 = canvas.GetComponent<Canvas>();
 
-        // Câmera das cartas (DragMap) e as cartas em branco; o Modo_Noturno liga e desliga o conjunto
+        // Câmera das cartas do editor (DragMap), a da sobreposição no radar (anda com a câmera do radar) e as
+        // cartas em branco; o Modo_Noturno liga e desliga o conjunto
         Camera carta = Novo("camera_carta", null, typeof(Camera), typeof(DragMap)).GetComponent<Camera>();
         carta.transform.position = new Vector3(0, 1000, 0);
         carta.transform.eulerAngles = new Vector3(90, 0, 0);
-        r.camera_carta = a.camera_carta = carta.gameObject;
+        a.camera_carta = carta.gameObject;
+        r.camera_carta = Novo("camera_carta_radar", cam.transform, typeof(Camera));
         GameObject cartas = Novo("Cartas", null);
         m.GetComponent<Modo_Noturno>().cartas = new[] { cartas };
         foreach (FieldInfo f in typeof(Geolocalidade_Script).GetFields())
@@ -202,7 +207,7 @@ public static class Cena
         a.current_dir_input.onEndEdit.AddListener(a.set_current_dir);
 
         // Painéis, janelas e linhas que abrem só quando chamados
-        foreach (GameObject o in new[] { lc.ebl1.gameObject, lc.ebl2.gameObject, lc.vrm1.gameObject, lc.vrm2.gameObject, r.tela_inicial_mac, r.canvas_simulacao, r.camera_carta, cartas, a.painel_npc, a.painel_rota, a.canvas_rota, a.finalizar_rota, a.interface_sim,
+        foreach (GameObject o in new[] { lc.ebl1.gameObject, lc.ebl2.gameObject, lc.vrm1.gameObject, lc.vrm2.gameObject, r.tela_inicial_mac, r.canvas_simulacao, r.camera_carta, a.camera_carta, cartas, a.painel_npc, a.painel_rota, a.canvas_rota, a.finalizar_rota, a.interface_sim,
             m.GetComponent<Multiplayer_script>().msg_multiplayer, g.alarme_GNSS, g.but_alarm_ack, m.GetComponent<DisplayManager>().janela_screen })
             o.SetActive(false);
         raiz.gameObject.SetActive(true);

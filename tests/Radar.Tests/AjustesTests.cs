@@ -183,6 +183,16 @@ namespace Radar.Tests
             Assert.Equal(camera ? CameraClearFlags.SolidColor : CameraClearFlags.Depth, radar.main_camera.clearFlags);
             radar.ligar_carta();
             Assert.Equal(camera, radar.camera_carta.activeSelf);
+            // A sobreposição, ligada, acompanha a câmera do radar em tamanho e posição
+            if (!camera) radar.ligar_carta();
+            bool stand_by = radar.stand_by;
+            radar.stand_by = false;
+            cena.Passos(2);
+            radar.stand_by = stand_by;
+            Camera sobreposicao = radar.camera_carta.GetComponent<Camera>();
+            Assert.Equal(radar.main_camera.orthographicSize, sobreposicao.orthographicSize);
+            Assert.Equal(radar.main_camera.transform.position, sobreposicao.transform.position);
+            if (!camera) radar.ligar_carta();
         }
 
         // O par de pseudoterminais do socat: COM_A faz o papel da porta do teclado, COM_B é o teclado
@@ -438,9 +448,10 @@ namespace Radar.Tests
         public void Job23_carta_arrasta_e_amplia_botoes_do_editor_movimento_e_reset()
         {
             // Câmera da carta: arrastar para a direita leva a câmera para a esquerda; a roda troca o zoom
-            bool ligada = radar.camera_carta.activeSelf;
-            if (!ligada) radar.ligar_carta();
-            Camera carta = radar.camera_carta.GetComponent<Camera>();
+            Ajuste_Simulacao editor = cena.Script<Ajuste_Simulacao>();
+            bool ligada = editor.camera_carta.activeSelf;
+            editor.camera_carta.SetActive(true);
+            Camera carta = editor.camera_carta.GetComponent<Camera>();
             cena.Passos(1);
             Vector3 pos = carta.transform.position;
             float zoom = carta.orthographicSize;
@@ -453,7 +464,7 @@ namespace Radar.Tests
             cena.Passos(1);
             Vector3 d = carta.transform.position - pos;
             Assert.True(d.x < -1 && Mathf.Abs(d.z) < 0.01f && d.y == 0, d.ToString());
-            int[] zooms = radar.camera_carta.GetComponent<DragMap>().zoom_list;
+            int[] zooms = editor.camera_carta.GetComponent<DragMap>().zoom_list;
             HostInput.scroll = -1;
             cena.Passos(1);
             Assert.Equal(zooms[Math.Min(Array.IndexOf(zooms, (int)zoom) + 1, 5)], carta.orthographicSize);
@@ -461,10 +472,9 @@ namespace Radar.Tests
             Assert.Equal(zooms[0], carta.orthographicSize);
             for (int i = 0; i < Array.IndexOf(zooms, (int)zoom); i++) { HostInput.scroll = -1; cena.Passos(1); }
             carta.transform.position = pos;
-            if (!ligada) radar.ligar_carta();
+            editor.camera_carta.SetActive(ligada);
 
             // Botão de navio do editor: abre o navio do seu número para edição
-            Ajuste_Simulacao editor = cena.Script<Ajuste_Simulacao>();
             editor.pos_atual = radar.navio.transform.position + new Vector3(300, 0, 300);
             geo.criar_npc("BOTAO;710000001;90;20;0;0;0;;True");
             int n = geo.navios_npc.Count - 1;

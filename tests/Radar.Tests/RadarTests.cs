@@ -197,13 +197,29 @@ namespace Radar.Tests
         [InlineData(6, "10 min", 1200f)]
         [InlineData(7, "OFF", 15f)]
         [InlineData(-3, "OFF", 15f)]
-        public void Job4_o_rastro_vai_ao_fio_de_persistencia(int passo, string texto, float tempo)
+        public void O_rastro_vai_de_OFF_a_10_min_no_fio_de_persistencia(int passo, string texto, float tempo)
         {
             radar.setar_trail(-10);
             Assert.Equal("OFF", radar.trail_atual_txt.text);
             radar.setar_trail(passo);
             Assert.Equal(texto, radar.trail_atual_txt.text);
             Assert.Equal(tempo, (float)Campo(Campo(radar, "cores_atuais"), "trail_time"));
+        }
+
+        [Fact]
+        public void Job4_com_rastro_OFF_o_eco_pintado_se_apaga()
+        {
+            GameObject npc = Navio(new Vector3(400, 0, 0));
+            var leste = Pixel(npc.transform.position);
+            radar.setar_trail(-10);
+            radar.resetar_visual();
+            Varrer(80, 17);
+            GameObject.Destroy(npc);
+            Assert.True(Acesos(radar.tex.GetPixels32(), leste) > 20);
+            // A persistência apaga um passo de cor a cada 15/255 s: em 5 s o eco já se foi
+            System.Threading.Thread.Sleep(5000);
+            Varrer(130, 1);
+            Assert.Equal(0, Acesos(radar.tex.GetPixels32(), leste));
         }
 
         [Fact]
@@ -262,6 +278,12 @@ namespace Radar.Tests
             Assert.Equal(200 * 2 * radar.main_camera.orthographicSize / 900, radar.offset_img_x, 0);
             Assert.Equal(0f, radar.offset_img_y, 0);
             Assert.Equal(radar.offset_img_x, cena.Script<Lines_Control>().onwship_reference.transform.localPosition.x);
+            // O eco do navio próprio sai onde o navio está na imagem, não no centro
+            radar.resetar_visual();
+            Exec("set Raycast_Radar_Script.dir_atual 81");
+            cena.Passos(1);
+            Assert.True(Acesos(Saida(), Pixel(radar.navio.transform.position + new Vector3(radar.offset_img_x, 0, 0)), 3) > 0);
+            Assert.Equal(0, Acesos(Saida(), Pixel(radar.navio.transform.position), 3));
             Exec("set Teclado_Furuno.offcenter false");
             Assert.Equal(0f, radar.offset_img_x);
 
