@@ -150,6 +150,7 @@ public static class Cena
         a.rota_prefab = Prefab(rota);
         GameObject botao = Novo("button_prefab", null, typeof(RectTransform), typeof(Button_Script));
         botao.GetComponent<Button_Script>().texto = Novo("texto", botao.transform, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        botao.AddComponent<Button>().onClick.AddListener(botao.GetComponent<Button_Script>().click_navio);
         a.button_prefab = Prefab(botao);
 
         // Widgets que dois campos nomeiam: o mesmo objeto para ambos

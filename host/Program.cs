@@ -131,6 +131,11 @@ public static class Program
             case "mousedown": HostInput.MouseDown(int.Parse(p[1])); return null;
             case "mouseup": HostInput.MouseUp(int.Parse(p[1])); return null;
             case "scroll": HostInput.scroll = float.Parse(p[1], inv); return null;
+            case "press":
+                // Um botão da UI pelo nome do seu objeto (os botões de navio e de rota do editor)
+                string nome = linha.Substring(p[0].Length).Trim();
+                UnityEngine.Object.FindObjectsOfType<Button>().First(x => x.name == nome).onClick.Invoke();
+                return null;
             case "key":
                 KeyCode k = Enum.Parse<KeyCode>(p[1]);
                 HostInput.KeyDown(k);

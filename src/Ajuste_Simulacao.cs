@@ -943,7 +943,7 @@ public class Ajuste_Simulacao : MonoBehaviour
 
     /// <summary>
     /// Deletes the NPC being edited. The same index is removed from the vessel, button and AIS
-    /// lists to keep them aligned.
+    /// lists to keep them aligned, and each remaining button is renamed to its new index.
     /// </summary>
     public void excluir_npc()
     {
@@ -953,6 +953,11 @@ public class Ajuste_Simulacao : MonoBehaviour
         Destroy(GetComponent<AIS_Script>().ais_list[ultimo_editando]);
         GetComponent<AIS_Script>().ais_list.RemoveAt(ultimo_editando);
         button_list_npc.Remove(button_list_npc[ultimo_editando]);
+        for (int i = 0; i < button_list_npc.Count; i++)
+        {
+            button_list_npc[i].name = "NPC " + i.ToString();
+        }
+        npc_qtd = button_list_npc.Count;
         cancelar_npc();
     }
 

@@ -102,6 +102,14 @@ namespace Radar.Tests
             }
         }
 
+        // O botão do editor com esse nome de navio (ativo, já iniciado) abre o navio no formulário
+        void Clicar_botao(string nome)
+        {
+            cena.Passos(1);
+            ajuste.lista_npcs_parent.GetComponentsInChildren<Button_Script>().First(b => b.texto.text == nome).click_navio();
+            Assert.Equal(nome, ajuste.nome_input.text);
+        }
+
         static string Ais(string sentenca) => Biblioteca_Utilidades.ResolverAISMsg(sentenca.Split(',')[5]);
 
         [Fact]
@@ -165,7 +173,14 @@ namespace Radar.Tests
                 Program.Executar("set Ajuste_Simulacao.sim_name_input CenG4");
                 Program.Executar("call Ajuste_Simulacao salvar_simulacao");
                 Assert.Contains("NPCG4.npc", File.ReadAllLines("Sims/CenG4.sim"));
+                // Com um segundo navio, apagar o primeiro: o botão do segundo abre o segundo
+                ajuste.pos_atual = pos;
+                Program.Executar("set Ajuste_Simulacao.nome_input NPCG4B");
+                Program.Executar("call Ajuste_Simulacao salvar_novo_Npc");
+                cena.Passos(1);
                 Program.Executar("call Ajuste_Simulacao editar_npc 0");
+                Program.Executar("call Ajuste_Simulacao excluir_npc");
+                Clicar_botao("NPCG4B");
                 Program.Executar("call Ajuste_Simulacao excluir_npc");
                 Assert.Empty(geo.navios_npc);
                 int rotas = ajuste.rota_list.Count;
@@ -174,8 +189,8 @@ namespace Radar.Tests
                 Assert.Equal(12, geo.navios_npc[0].GetComponent<Ship_Script>().sog);
                 Assert.Equal(pos.x, geo.navios_npc[0].transform.position.x, 2);
                 Assert.True(ajuste.rota_list.Count > rotas);
-                cena.Passos(1);
-                Program.Executar("call Ajuste_Simulacao editar_npc 0");
+                // O botão do navio carregado tem o seu índice
+                Clicar_botao("NPCG4");
                 Program.Executar("call Ajuste_Simulacao excluir_npc");
             }
             finally { Encerrar(); }
