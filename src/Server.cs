@@ -94,6 +94,12 @@ public class Server : MonoBehaviour
         }
     }
 
+    // A Unity destrói os objetos da cena velha ao carregar outra (reset_radar): a porta fica livre
+    void OnDestroy()
+    {
+        fechar_servidor();
+    }
+
     public void fechar_servidor()
     {
         for (int i = 0; i < clientes.Count; i++)

@@ -449,6 +449,16 @@ namespace Radar.Tests
                 Ate(() => Ler(c2, sb).Contains("Multiplayer_On\r\n"), 3);
                 Assert.Equal("$RATLL,01,2251.646,S,04309.606,W,01,,T,\r\nMultiplayer_On\r\n", sb.ToString());
                 Assert.Empty(server.msgs_a_enviar);
+
+                // Destruído com a cena velha (reset_radar), um Server libera a porta
+                server.fechar_servidor();
+                GameObject velho = new GameObject("Server velho", typeof(Server));
+                velho.GetComponent<Server>().ipAdress = "127.0.0.1";
+                velho.GetComponent<Server>().port = porta;
+                velho.GetComponent<Server>().start_server();
+                GameObject.Destroy(velho);
+                cena.Passos(1);
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", porta));
             }
             finally
             {
