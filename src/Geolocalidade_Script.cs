@@ -471,7 +471,7 @@ public class Geolocalidade_Script : MonoBehaviour {
                         }
                         else if (msg_ais[j].Contains("Nome"))
                         {
-                            propriedades_navio.nome = msg_ais[j].Split(':')[1];
+                            propriedades_navio.nome = msg_ais[j].Split(':')[1].Trim();
                         }
 
                         else if (msg_ais[j].Contains("Graus Long"))
@@ -662,9 +662,9 @@ public class Geolocalidade_Script : MonoBehaviour {
                             {
                                 if (msg_ais[j].Contains("IMO"))
                                 {
-                                    // The name is taken from the decoded line just before the IMO
-                                    // line, which relies on the decoder's line order.
-                                    propriedades_navio.nome = msg_ais[j - 1];
+                                    // The name is taken from the text after the label of the decoded
+                                    // line just before the IMO line, which relies on the decoder's line order.
+                                    propriedades_navio.nome = msg_ais[j - 1].Split(':')[1].Trim();
                                 }
 
 

@@ -290,7 +290,7 @@ namespace Radar.Tests
             try
             {
                 Perto(Cena_de(-22.860775f + 2.2f / 60, -43.160095f), npc.transform.position);
-                Assert.Equal("Nome: NAVIO TESTE", s.nome);
+                Assert.Equal("NAVIO TESTE", s.nome);
                 Assert.Equal(150, s.comprimento);
                 Assert.Equal(22, s.largura);
                 Assert.Equal(new Vector3(22 / 45f, 1, 150 / 315f), npc.transform.localScale);
@@ -337,9 +337,14 @@ namespace Radar.Tests
                 Assert.True(clique.nome_txt.gameObject.activeSelf);
                 Assert.False(s.relativo);
                 Assert.Equal("VECTOR ON", ais.ais_vetor_txt.text);
+
+                // O mesmo estático como VDO dá o nome ao navio próprio
+                Linhas("!AIVDO,2,1,,A,5:U6vB@0Bm`M137;?@0p5HTv1@E=@D0000000016<Pj:<4000<P000000000,0*00");
+                Assert.Equal("NAVIO TESTE", proprio.nome);
             }
             finally
             {
+                proprio.nome = "NAVIO PROPRIO";
                 ais.resetar_tabela_ais();
                 npc.transform.position = new Vector3(0, 0, 100000);
             }
