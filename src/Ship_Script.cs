@@ -8,7 +8,7 @@ using Biblioteca_VDE;
 /// </summary>
 public class Ship_Script : MonoBehaviour
 {
-    public float hdg, cog, cog_comando, sog, rot, comprimento, largura, tempo_vel;
+    public float hdg, cog, sog, rot, comprimento, largura, tempo_vel;
     public string nome = "", mmsi_txt = "", lat_txt = "", long_txt = "", lat_long_graus_txt = "";
     public bool ais_existe = true, ais_on, ativo, relativo, modo_simulacao, primeira_cup;
     public int rota = -1;
@@ -17,10 +17,21 @@ public class Ship_Script : MonoBehaviour
 
     // Tempos do vetor em minutos, na ordem do dropdown vector_time (índices 0 a 6)
     float[] tempos_vetor = { 0.5f, 1, 3, 6, 12, 15, 30 };
-    float cog_comando_anterior;
+    float cog_comando_atual;
     float hdg_fixo;
     int ponto_rota;
     GameObject manager;
+
+    // Um novo cog_comando (VTG, AIS, editor, MTPLAYER) vira o rumo na hora; cog_fino altera o cog direto
+    public float cog_comando
+    {
+        get { return cog_comando_atual; }
+        set
+        {
+            if (value != cog_comando_atual) cog = value;
+            cog_comando_atual = value;
+        }
+    }
 
     void Start()
     {
@@ -32,13 +43,6 @@ public class Ship_Script : MonoBehaviour
         Raycast_Radar_Script radar = manager.GetComponent<Raycast_Radar_Script>();
         Ajuste_Simulacao ajuste = manager.GetComponent<Ajuste_Simulacao>();
         Geolocalidade_Script geo = manager.GetComponent<Geolocalidade_Script>();
-
-        // Um novo cog_comando (VTG, AIS, editor, MTPLAYER) vira o rumo; cog_fino altera o cog direto
-        if (cog_comando != cog_comando_anterior)
-        {
-            cog = cog_comando;
-            cog_comando_anterior = cog_comando;
-        }
 
         if (modo_simulacao && ajuste.play)
         {

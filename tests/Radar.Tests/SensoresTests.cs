@@ -300,6 +300,8 @@ namespace Radar.Tests
                 GameObject marca = ais.ais_list.First(m => m.GetComponent<Click_Alvo_Script>().navio_relacionado == npc);
                 Click_Alvo_Script clique = marca.GetComponent<Click_Alvo_Script>();
                 Assert.Equal(s.nome, clique.nome_txt.text);
+                // A marca nova já lê o rumo do primeiro relato
+                Assert.Equal("180.0º", clique.ais_cog);
 
                 // O relato seguinte (2' ao norte) atualiza a marca; o clique nela enche a tabela
                 string lat = clique.ais_lat;
