@@ -777,6 +777,7 @@ public class Geolocalidade_Script : MonoBehaviour {
                                 navios_npc.Add(navio_procurado);
                                 navio_procurado.name = "MMSI: " + msg_sar[1] + " ";
                                 string codigo = msg_sar[1];
+                                navio_procurado.GetComponent<Ship_Script>().mmsi_txt = codigo;
                                 float comp = float.Parse(msg_sar[3]);
                                 float largu = float.Parse(msg_sar[4]);
                                 navio_procurado.GetComponent<Ship_Script>().comprimento = comp;

@@ -371,6 +371,10 @@ namespace Radar.Tests
                 Assert.Equal(8f, s.sog);
                 Assert.False(s.ais_existe);
                 Assert.True(geo.navios_npc.First(n => n.name == "MMSI: 602 ").GetComponent<Ship_Script>().ais_existe);
+                // A marca de cada alvo enche a tabela com o seu navio
+                cena.Passos(2);
+                ais.ais_list.First(m => m.GetComponent<Click_Alvo_Script>().navio_relacionado == alvo).GetComponent<Click_Alvo_Script>().preencher_tabela();
+                Assert.Equal("8.00 knts", ais.sog_ais.text);
                 GameObject sart = geo.SART_list.First(x => x.name == "SART7");
                 Perto(Cena_de(-22.857f, -43.157f), sart.transform.position);
 
@@ -388,6 +392,7 @@ namespace Radar.Tests
             finally
             {
                 geo.usando_solrolio = false;
+                ais.resetar_tabela_ais();
                 radar.navio.transform.position = pos;
                 geo.contorno_navio.transform.localScale = contorno;
                 proprio.comprimento = comprimento;
