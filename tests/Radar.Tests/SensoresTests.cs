@@ -244,6 +244,8 @@ namespace Radar.Tests
             Vector3 pos = radar.navio.transform.position;
             proprio.sog = 1; proprio.cog_comando = 2; proprio.hdg = 3;
             geo.usando_spd = geo.usando_hdt = sensores;
+            // Os sensores dedicados valem por 10 s de relógio depois da última sentença
+            if (sensores) Linhas("$GPVTG,002.0,T,,M,1.0,N,1.9,K,A*00", "$HEHDT,003.0,T*00");
             try
             {
                 Linhas("!AIVDO,1,1,," + canal + ",1:U6uP0011LrK;Ajri<:S8B00000,0*08");
