@@ -329,11 +329,15 @@ public class Ajuste_Simulacao : MonoBehaviour
     public void editar_rota(int rota)
     {
         rota_editando = rota;
-        // Identical first and last points mark a circular route. The closing duplicate is removed
-        // here, so markers are created only for distinct waypoints.
+        // Identical first and last points mark a circular route, and only they. The closing
+        // duplicate is removed here, so markers are created only for distinct waypoints.
         if (rota_list[rota][rota_list[rota].Count-1] == rota_list[rota][0])
         {
             rota_circular.isOn = true;
+        }
+        else
+        {
+            rota_circular.isOn = false;
         }
         if (rota_circular.isOn)
         {
@@ -754,6 +758,7 @@ public class Ajuste_Simulacao : MonoBehaviour
             Directory.CreateDirectory("./Routes");
         }
         File.WriteAllLines("./Routes/" + route_name_input.text + ".route", file.ToArray());
+        rota_editando = -1;
 
     }
 
@@ -780,10 +785,14 @@ public class Ajuste_Simulacao : MonoBehaviour
         }
         rotas_atuais_obj.Clear();
 
-        // When the route is new, its list stays in rota_list and is not removed here.
+        // When the route is new, its list is removed, so the next new route starts empty.
         if (rota_editando != -1 && rota_circular.isOn)
         {
             rota_list[rota_editando].Add(rota_list[rota_editando][0]);
+        }
+        else if (rota_editando == -1)
+        {
+            rota_list.RemoveAt(rota_qtd);
         }
         rota_editando = -1;
     }

@@ -276,6 +276,48 @@ namespace Radar.Tests
             Assert.Equal(ajuste.rota_list[n][0], ajuste.rota_list[n][2]);
         }
 
+        // Uma rota nova pelo clique direito na carta e Enter
+        void Desenhar_rota(params string[] ys)
+        {
+            Program.Executar("call Ajuste_Simulacao nova_rota");
+            Program.Executar("call Ajuste_Simulacao posicionar_rota");
+            foreach (string y in ys)
+            {
+                Program.Executar("mouse 650 " + y);
+                Program.Executar("click 1");
+                cena.Passos(2);
+            }
+            Program.Executar("key Return");
+            cena.Passos(2);
+        }
+
+        // Editar uma rota aberta depois de uma circular não a fecha; depois de editar, uma rota nova é criada; a cancelada não deixa pontos
+        [Fact]
+        public void Rotas_editadas_ou_canceladas_nao_mudam_a_rota_seguinte()
+        {
+            Directory.CreateDirectory("Routes");
+            File.WriteAllLines("Routes/RotaCircG5.route", new[] { "RotaCircG5", "0;0", "50;0", "0;0" });
+            File.WriteAllLines("Routes/RotaAbertaG5.route", new[] { "RotaAbertaG5", "0;0", "50;0", "50;50" });
+            int n = ajuste.rotas_dropdown.options.Count;
+            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaCircG5.route");
+            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaAbertaG5.route");
+            Program.Executar("call Ajuste_Simulacao editar_rota " + n);
+            Program.Executar("call Ajuste_Simulacao finalizar_rotas");
+            Program.Executar("call Ajuste_Simulacao editar_rota " + (n + 1));
+            Assert.False(ajuste.rota_circular.isOn);
+            Program.Executar("call Ajuste_Simulacao finalizar_rotas");
+            Assert.Equal(3, ajuste.rota_list[n + 1].Count);
+
+            Desenhar_rota("450", "500");
+            Program.Executar("call Ajuste_Simulacao cancelar_rota");
+            Desenhar_rota("450");
+            Program.Executar("set Ajuste_Simulacao.route_name_input RotaNovaG5");
+            Program.Executar("call Ajuste_Simulacao finalizar_rotas");
+            Assert.Equal("RotaNovaG5", ajuste.rotas_dropdown.options[n + 2].text);
+            Assert.Single(ajuste.rota_list[n + 2]);
+            Assert.Equal(3, ajuste.rota_list[n + 1].Count);
+        }
+
         [Fact]
         public void A_simulacao_move_os_navios_e_serve_VDO_e_VDM_a_outro_radar()
         {
