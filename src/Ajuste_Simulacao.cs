@@ -311,11 +311,16 @@ public class Ajuste_Simulacao : MonoBehaviour
         comprimento_input.text = (temp.transform.localScale.z* 315).ToString("#0");
         largura_input.text = (temp.transform.localScale.x * 45).ToString("#0");
         ais_on.isOn = temp.ais_existe;
-        // The route is restored only if its index still exists in the dropdown.
+        // The route is restored only if its index still exists in the dropdown; otherwise the
+        // route toggle is cleared.
         if (temp.rota !=-1 && rotas_dropdown.options.Count>temp.rota)
         {
             rotas_dropdown.value = temp.rota;
             usar_rota.isOn = true;
+        }
+        else
+        {
+            usar_rota.isOn = false;
         }
         pos_atual = temp.transform.position;
         texto_pos.text = temp.lat_txt + "\n" + temp.long_txt;

@@ -318,6 +318,41 @@ namespace Radar.Tests
             Assert.Equal(3, ajuste.rota_list[n + 1].Count);
         }
 
+        // Editar um navio sem rota depois de um com rota desliga a chave da rota, e salvar não lhe dá rota
+        [Fact]
+        public void Editar_npc_sem_rota_desliga_a_chave_da_rota()
+        {
+            geo.resetar_radar();
+            try
+            {
+                Directory.CreateDirectory("Routes");
+                File.WriteAllLines("Routes/RotaNpcG5.route", new[] { "RotaNpcG5", "0;0", "10;10" });
+                Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaNpcG5.route");
+                foreach (string nome in new[] { "ComRotaG5", "SemRotaG5" })
+                {
+                    Program.Executar("call Ajuste_Simulacao novo_npc");
+                    ajuste.pos_atual = new Vector3(100, 0, 100);
+                    Program.Executar("set Ajuste_Simulacao.nome_input " + nome);
+                    Program.Executar("set Ajuste_Simulacao.usar_rota " + (nome == "ComRotaG5"));
+                    Program.Executar("set Ajuste_Simulacao.rotas_dropdown " + (ajuste.rotas_dropdown.options.Count - 1));
+                    Program.Executar("call Ajuste_Simulacao salvar_novo_Npc");
+                }
+                cena.Passos(1);
+                Program.Executar("call Ajuste_Simulacao editar_npc 0");
+                Assert.True(ajuste.usar_rota.isOn);
+                Program.Executar("call Ajuste_Simulacao cancelar_npc");
+                Program.Executar("call Ajuste_Simulacao editar_npc 1");
+                Assert.False(ajuste.usar_rota.isOn);
+                Program.Executar("call Ajuste_Simulacao salvar_novo_Npc");
+                Assert.Equal(-1, geo.navios_npc[1].GetComponent<Ship_Script>().rota);
+                Program.Executar("call Ajuste_Simulacao editar_npc 1");
+                Program.Executar("call Ajuste_Simulacao excluir_npc");
+                Program.Executar("call Ajuste_Simulacao editar_npc 0");
+                Program.Executar("call Ajuste_Simulacao excluir_npc");
+            }
+            finally { Encerrar(); }
+        }
+
         [Fact]
         public void A_simulacao_move_os_navios_e_serve_VDO_e_VDM_a_outro_radar()
         {
