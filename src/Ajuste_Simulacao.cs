@@ -922,7 +922,12 @@ public class Ajuste_Simulacao : MonoBehaviour
 
     public void carregar_simulacao()
     {
-        string[] file_temp = Biblioteca_Utilidades.abrir_txt(FileBrowser.OpenSingleFile("", "./Sims", "sim"));
+        string file_path = FileBrowser.OpenSingleFile("", "./Sims", "sim");
+        if (file_path == "")
+        {
+            return;
+        }
+        string[] file_temp = Biblioteca_Utilidades.abrir_txt(file_path);
         sim_name_input.text = file_temp[0];
         if (Biblioteca_Utilidades.verificar_separador())
         {
