@@ -617,17 +617,17 @@ public class AIS_Script : MonoBehaviour
                         sinal = -1;
                     }
 
-                    // Setting i to 999 ends the loop once the distance starts growing after minute
-                    // 5, so the minimum already found is kept as the CPA.
+                    // Setting i to the limit ends the loop once the distance starts growing after
+                    // minute 5, so the minimum already found is kept as the CPA.
                     if (i > 5 && distancia_antiga < nova_distancia)
                     {
-                        i = 999;
+                        i = n_minutos;
                     }
                     else if (i > 8)
                     {
                         n_minutos++;
-                        // Past 6039 the limit resets to zero, which ends the loop; the check at
-                        // 590 then reports ">99" instead of a time.
+                        // Past 6039 the limit resets to zero, which ends the loop; the checks
+                        // below then report ">99" instead of a time.
                         if(n_minutos > 6039)
                         {
                             n_minutos = 0;
@@ -638,7 +638,7 @@ public class AIS_Script : MonoBehaviour
 
                 if (alvo_script.alvo_click)
                 {
-                    if(menor_minuto != -1 && n_minutos < 6039)
+                    if(menor_minuto != -1 && n_minutos > 0)
                     {
                         cpa_target.text = (menor_distancia / 1852).ToString("#0.000").Replace(",", ".") + " NM";
                         // menor_minuto is an int, so the division truncates; for example 135
@@ -662,7 +662,7 @@ public class AIS_Script : MonoBehaviour
                 }
                 else
                 {
-                    if (menor_minuto != -1 && n_minutos < 6039)
+                    if (menor_minuto != -1 && n_minutos > 0)
                     {
                         cpa_ais.text = (menor_distancia / 1852).ToString("#0.000").Replace(",", ".") + " NM";
                         int horas = Mathf.FloorToInt(menor_minuto / 60);

@@ -25,11 +25,11 @@ namespace Radar.Tests
         Vector3 Navio => radar.navio.transform.position;
         Vector3 Tela(Vector3 mundo) => radar.main_camera.WorldToScreenPoint(mundo);
 
-        // Um navio NPC do editor a (x, z) metros do navio próprio, com a sua marca AIS
-        GameObject Npc(float x, float z)
+        // Um navio NPC do editor a (x, z) metros do navio próprio, com a sua marca AIS, rumo norte
+        GameObject Npc(float x, float z, string sog = "0")
         {
             cena.Script<Ajuste_Simulacao>().pos_atual = Navio + new Vector3(x, 0, z);
-            Program.Executar("call Geolocalidade_Script criar_npc NPC;999000001;90;20;0;0;0;;True");
+            Program.Executar("call Geolocalidade_Script criar_npc NPC;999000001;90;20;0;" + sog + ";0;;True");
             cena.Passos(2);
             return cena.Script<Geolocalidade_Script>().navios_npc[^1];
         }
@@ -159,6 +159,25 @@ namespace Radar.Tests
                 Assert.Equal(alvo.nome_txt.text, ais.nome_target.text);
             }
             finally { Limpar(); }
+        }
+
+        // A busca do CPA anda minuto a minuto até a distância voltar a crescer, até 99:99; além disso, ">99"
+        [Theory]
+        [InlineData(-20000f, "0.270 NM", "21:36")]
+        [InlineData(-100000f, ">99 NM", ">99:99")]
+        public void O_TCPA_de_um_navio_lento_e_o_minuto_mais_proximo_ate_99_99(float z, string cpa, string tcpa)
+        {
+            try
+            {
+                Npc(500, z, "0.5");
+                Program.Executar("call AIS_Script preencher_tabela 999000001");
+                Assert.Equal((cpa, tcpa), (ais.cpa_ais.text, ais.tcpa_ais.text));
+            }
+            finally
+            {
+                ais.resetar_tabela_ais();
+                Limpar();
+            }
         }
 
         // A API apaga só o alvo selecionado; sem seleção, nada
