@@ -103,9 +103,9 @@ public class AIS_Script : MonoBehaviour
             resetar_tabela_target();
         }
 
-        // Removing while stepping forward skips the element that slides into the freed slot, so
-        // some destroyed entries may remain until the next frame.
-        for(int i = 0; i < alvo_list.Count; i++)
+        // Removing while stepping backward leaves the entries still to be checked in place, so
+        // every destroyed entry is removed in this frame.
+        for(int i = alvo_list.Count - 1; i >= 0; i--)
         {
             if(alvo_list[i] == null)
             {
@@ -254,10 +254,10 @@ public class AIS_Script : MonoBehaviour
                 if (alvo_list[j].GetComponent<Click_Alvo_Script>().ais_relacionado == ais_list[i])
                 {
                     alvo_list[j].GetComponent<Click_Alvo_Script>().pos_atual = pos_ais;
-                    pos_ais = new Vector3(pos_ais.x + (offset_x * cos) + (offset_z * sin), 0, pos_ais.z + (offset_z * cos) + (offset_x * -sin));
-                    pos_ais = main_camera.WorldToScreenPoint(pos_ais);
+                    Vector3 pos_tela = new Vector3(pos_ais.x + (offset_x * cos) + (offset_z * sin), 0, pos_ais.z + (offset_z * cos) + (offset_x * -sin));
+                    pos_tela = main_camera.WorldToScreenPoint(pos_tela);
 
-                    alvo_list[j].transform.position = pos_ais;
+                    alvo_list[j].transform.position = pos_tela;
                 }
             }
 
