@@ -167,10 +167,14 @@ public class Click_Alvo_Script : MonoBehaviour
                         meninor = distancia;
                         ais_relacionado = list_ais_alvo[i];
                         navio_relacionado = list_ais_alvo[i].GetComponent<Click_Alvo_Script>().navio_relacionado;
-                        navio_relacionado.GetComponent<Ship_Script>().alvo_relacionado = gameObject;
                         but_MMSI = list_ais_alvo[i].GetComponent<Click_Alvo_Script>().but_MMSI + nome_txt.text;
                         tempo_ultimo_hit = System.DateTime.Now;
                     }
+                }
+                // Only the nearest ship is linked back to this target.
+                if (navio_relacionado)
+                {
+                    navio_relacionado.GetComponent<Ship_Script>().alvo_relacionado = gameObject;
                 }
             }
             else
@@ -189,7 +193,7 @@ public class Click_Alvo_Script : MonoBehaviour
             }
             if (ativo)
             {
-                if (GetComponent<Image>().color != new Color(1, 1, 0))
+                if (GetComponent<Image>().color != cor_padrao_verde && GetComponent<Image>().color != cor_padrao_amarelo)
                 {
                     ultima_cor = GetComponent<Image>().color;
                 }
