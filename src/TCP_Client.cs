@@ -139,8 +139,13 @@ public class TCP_Client : MonoBehaviour
 			if (theStream.CanRead)
 			{
 				char[] buffer = new char[50000];
-				theReader.Read(buffer, 0, buffer.Length);
-				msg = new string(buffer);
+				int lidos = theReader.Read(buffer, 0, buffer.Length);
+				// Nada lido: o servidor fechou a conexao
+				if (lidos == 0)
+				{
+					closeSocket();
+				}
+				msg = new string(buffer, 0, lidos);
 			}
 		}catch{
 

@@ -136,6 +136,19 @@ namespace Radar.Tests
             }
         }
 
+        // O cliente guarda só o que leu; quando o equipamento fecha a conexão, ele se desliga
+        [Fact]
+        public void Job8_uma_mensagem_curta_chega_inteira_e_o_fechamento_desliga_o_cliente()
+        {
+            Par par = new Par();
+            Conectar(tcp, "ip_input", "porta_input", par);
+            par.Enviar("$HEHDT,030.5,T*00");
+            Assert.True(Ate(() => tcp.msg != ""));
+            Assert.Equal("$HEHDT,030.5,T*00\r\n", tcp.msg);
+            par.Dispose();
+            Assert.True(Ate(() => !tcp.usando_cliente));
+        }
+
         [Fact]
         public void Job8_sem_gnss_por_30_s_o_alarme_soa_e_o_reconhecimento_o_cala()
         {
