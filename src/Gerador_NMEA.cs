@@ -489,7 +489,8 @@ public class Gerador_NMEA : MonoBehaviour
         
 
         // ETA is built as month, day, hour, minute, each equal to 1. The cumulative widths 4, 9,
-        // 14 and 20 correspond to fields of 4, 5, 5 and 6 bits.
+        // 14 and 20 correspond to fields of 4, 5, 5 and 6 bits; each field is padded at its own
+        // start.
         ETA += Convert.ToString(int.Parse("01"), 2);
         while (ETA.Length < 4)
         {
@@ -504,7 +505,7 @@ public class Gerador_NMEA : MonoBehaviour
         ETA += Convert.ToString(int.Parse("01"), 2);
         while (ETA.Length < 9)
         {
-            ETA = "0" + ETA;
+            ETA = ETA.Insert(4, "0");
         }
 
         if (ETA.Length > 9)
@@ -515,7 +516,7 @@ public class Gerador_NMEA : MonoBehaviour
         ETA += Convert.ToString(int.Parse("01"), 2);
         while (ETA.Length < 14)
         {
-            ETA = "0" + ETA;
+            ETA = ETA.Insert(9, "0");
         }
 
         if (ETA.Length > 14)
@@ -527,7 +528,7 @@ public class Gerador_NMEA : MonoBehaviour
         ETA += Convert.ToString(int.Parse("01"), 2);
         while (ETA.Length < 20)
         {
-            ETA = "0" + ETA;
+            ETA = ETA.Insert(14, "0");
         }
 
         if (ETA.Length > 20)
