@@ -65,6 +65,8 @@ public class Teclado_Furuno : StandaloneInputModule
         if(GetComponent<Serial_Thread>().enabled)
         {
             string leitura = GetComponent<Serial_Thread>().leitura;
+            // O pacote sai da porta ao ser lido: um pacote malformado falha uma vez, nao a cada quadro
+            GetComponent<Serial_Thread>().leitura = "";
 
             if(leitura != "")
             {
