@@ -1196,34 +1196,33 @@ public class Geolocalidade_Script : MonoBehaviour {
         // live indices 4 to 10 up to the simulation indices 9 to 15.
         if (GetComponent<Raycast_Radar_Script>().modo_simulacao.isOn)
         {
-            // The checks run in sequence with no else, so a remapped value can be remapped again.
-            // For example, 4 becomes 9, and the later check for 9 then turns it into 14. The final
-            // chart depends on this order.
+            // The checks are one else-if chain, so each value is remapped once: 4 becomes 9 and
+            // stays 9.
             if (valor == 4)
             {
                 valor = 9;
             }
-            if (valor == 5)
+            else if (valor == 5)
             {
                 valor = 10;
             }
-            if (valor == 6)
+            else if (valor == 6)
             {
                 valor = 11;
             }
-            if (valor == 7)
+            else if (valor == 7)
             {
                 valor = 12;
             }
-            if (valor == 8)
+            else if (valor == 8)
             {
                 valor = 13;
             }
-            if (valor == 9)
+            else if (valor == 9)
             {
                 valor = 14;
             }
-            if (valor == 10)
+            else if (valor == 10)
             {
                 valor = 15;
             }

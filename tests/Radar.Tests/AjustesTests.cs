@@ -133,6 +133,26 @@ namespace Radar.Tests
             }
         }
 
+        // No modo simulação as entradas 4 a 10 da lista são as cartas 9 a 15, cada uma remapeada uma só vez
+        [Fact]
+        public void Job18_no_modo_simulacao_a_entrada_4_da_lista_e_a_carta_9()
+        {
+            string[] config = File.ReadAllLines("config.txt"), version = File.ReadAllLines("version.txt");
+            radar.modo_simulacao.isOn = true;
+            try
+            {
+                Program.Executar("set Geolocalidade_Script.seletor_localidade 4");
+                Assert.True(geo.carta_nautica_Sao_luiz.activeSelf);
+                Assert.False(geo.carta_coari.activeSelf);
+            }
+            finally
+            {
+                radar.modo_simulacao.isOn = false;
+                geo.seletor_localidade.value = int.Parse(config[2]);
+                Restaurar(config, version);
+            }
+        }
+
         [Theory]
         [InlineData(1, 8, 2)]
         [InlineData(0, 16, 8)]
