@@ -172,7 +172,7 @@ public class Geolocalidade_Script : MonoBehaviour {
                 {
                     meshrender_contorno.material = navio_grande;
                 }
-                else if (meshrender_contorno.material != navio_pequeno)
+                else if (contorno_navio.transform.localScale.z / contorno_navio.transform.localScale.x < 6 && meshrender_contorno.material != navio_pequeno)
                 {
                     meshrender_contorno.material = navio_pequeno;
                 }
@@ -187,7 +187,7 @@ public class Geolocalidade_Script : MonoBehaviour {
                 {
                     meshrender_contorno.material.color = preto_navio;
                 }
-                else if (meshrender_contorno.material.color != branco_navio)
+                else if (!carta_toggle.isOn && meshrender_contorno.material.color != branco_navio)
                 {
                     meshrender_contorno.material.color = branco_navio;
                 }

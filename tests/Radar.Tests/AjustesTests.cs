@@ -49,6 +49,7 @@ namespace Radar.Tests
         public void Job18_ajustes_de_carta_e_radar_sao_gravados_e_valem()
         {
             string[] config = File.ReadAllLines("config.txt"), version = File.ReadAllLines("version.txt");
+            bool carta = geo.carta_toggle.isOn;
             try
             {
                 Program.Executar("set Geolocalidade_Script.latbase_input 1840");
@@ -71,15 +72,19 @@ namespace Radar.Tests
                 Assert.Equal(geo.chuva_wave.Port.ToString(), c[1].Split(';')[1]);
                 Assert.Equal("1.25", c[3]);
 
-                // Comprimento e boca do navio dão a escala do contorno e o material do casco longo
+                // Comprimento e boca do navio dão a escala do contorno e o material do casco longo; com a carta, ele fica preto
+                Program.Executar("set Geolocalidade_Script.carta_toggle True");
                 Program.Executar("set Geolocalidade_Script.loa_input 200");
+                cena.Passos(1);
                 Program.Executar("set Geolocalidade_Script.beam_input 30");
                 cena.Passos(1);
                 Assert.Equal(new Vector3(3, 1, 20), geo.contorno_navio.transform.localScale);
                 Assert.Same(geo.navio_grande, geo.contorno_navio.GetComponent<MeshRenderer>().material);
+                Assert.Equal(new Color(0, 0, 0), geo.navio_grande.color);
             }
             finally
             {
+                Program.Executar("set Geolocalidade_Script.carta_toggle " + carta);
                 geo.contorno_navio.transform.localScale = Vector3.one;
                 Restaurar(config, version);
             }
