@@ -738,10 +738,9 @@ public class Geolocalidade_Script : MonoBehaviour {
 
                         else if (msg_sar[11].Split("*")[0].Contains("3"))
                         {
-                            // Code 3 removes beacons with this id. Removing inside a forward loop
-                            // skips the element that follows, so of two adjacent entries with the
-                            // same id only the first is removed.
-                            for (int j = 0; j < SART_list.Count; j++)
+                            // Code 3 removes every beacon with this id. The loop runs backward, so
+                            // a removal never skips the entry that follows.
+                            for (int j = SART_list.Count - 1; j >= 0; j--)
                             {
                                 if (SART_list[j].name == msg_sar[1])
                                 {
