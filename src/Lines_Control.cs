@@ -1169,9 +1169,9 @@ public class Lines_Control : MonoBehaviour
 		{
 			ebl1_center.positionCount = 5;
 			Raycast_Radar_Script temp_cone = this.GetComponent<Raycast_Radar_Script>();
-			// The cross is rebuilt every frame from the line's start point, so it follows the
-			// moving picture.
-			reference.transform.position = new Vector3(vrm1.GetPosition(0).x + oc_ebl1.x - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, vrm1.GetPosition(0).z + oc_ebl1.z - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
+			// The cross is rebuilt every frame from the own ship's position, where the line starts,
+			// so it follows the moving picture even while the line is off.
+			reference.transform.position = new Vector3(ownship_real.transform.position.x + oc_ebl1.x - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, ownship_real.transform.position.z + oc_ebl1.z - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
 			
 			reference.transform.eulerAngles = new Vector3(0, 0, 0);
 			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
@@ -1190,7 +1190,7 @@ public class Lines_Control : MonoBehaviour
 		{
 			ebl2_center.positionCount = 5;
 			Raycast_Radar_Script temp_cone = this.GetComponent<Raycast_Radar_Script>();
-			reference.transform.position = new Vector3(vrm2.GetPosition(0).x + oc_ebl2.x - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, vrm2.GetPosition(0).z + oc_ebl2.z - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
+			reference.transform.position = new Vector3(ownship_real.transform.position.x + oc_ebl2.x - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, ownship_real.transform.position.z + oc_ebl2.z - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
 			
 			reference.transform.eulerAngles = new Vector3(0, 0, 0);
 			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);

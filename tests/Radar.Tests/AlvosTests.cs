@@ -306,6 +306,7 @@ namespace Radar.Tests
                 Assert.Equal(ponto.x, c.x, 0);
                 Assert.Equal(ponto.z, c.z, 0);
                 Assert.Equal(ponto.x, Centro(lc.ebl2_center, 5).x, 0);
+                Assert.Equal(ponto.z, Centro(lc.ebl2_center, 5).z, 0);
 
                 Program.Executar("call Lines_Control ligar_oc_vrm_ebl 1");
                 cena.Passos(1);
