@@ -72,9 +72,6 @@ public static class Cena
         r.navio = g.navio = ais.ownship = lc.ownship_real = navio;
         r.main_camera = ais.main_camera = cam;
         g.main_camera = ro.main_camera = cam.gameObject;
-        // A imagem da persistência (thread_img) é de 720×540, 4:3 como o canvas e a janela
-        r.img_x = 720;
-        r.img_y = 540;
 
         // Linhas que seguem o navio: anéis (sob "Aneis", desenhados no espaço local), linha de proa
         Transform aneis = Novo("Aneis", navio.transform).transform;

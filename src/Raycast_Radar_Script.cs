@@ -15,7 +15,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
     private PolarRadarSweep polarSweep;
 
     public Int32 ganho_radar = 30;
-    public int img_x = 540;
+    public int img_x = 720;
     public int img_y = 540;
     public GameObject navio;
 
@@ -756,7 +756,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
 						RectTransform UI_Element = canvas_1.GetComponent<RectTransform>();
 						Vector2 proportionalPosition = new Vector2(ViewPortPoint.x * UI_Element.sizeDelta.x - UI_Element.sizeDelta.x * 0.5f, ViewPortPoint.y * UI_Element.sizeDelta.y - UI_Element.sizeDelta.y * 0.5f);
 						// Converts canvas coordinates (the 1600×1200 reference) into image pixels.
-						// Canvas x = 0 maps to img_x/2, i.e. 270 with the default 540.
+						// Canvas x = 0 maps to img_x/2, i.e. 360 with the default 720.
 						int hit_x = (int)Biblioteca_Utilidades.map(proportionalPosition.x, -resolucao_x / 2, resolucao_x / 2, 0, img_x);
 						int hit_y = (int)Biblioteca_Utilidades.map(proportionalPosition.y, -resolucao_y / 2, resolucao_y / 2, 0, img_y);
 						// If the hit pixel or a 4-neighbour was filled by the previous blob, this
