@@ -64,7 +64,7 @@ public static class Program
         Sair();
     }
 
-    // Raycast_Radar_Script deixa uma thread que nunca termina: o processo sai por Environment.Exit
+    // A thread de persistência da Raycast_Radar_Script só para quando a cena é destruída: o processo sai por Environment.Exit
     static void Sair()
     {
         HostLoop.SendQuit();

@@ -1573,6 +1573,13 @@ public class Raycast_Radar_Script : MonoBehaviour {
         GetComponent<Server>().fechar_servidor();
     }
 
+    /// <summary>
+    /// Stops the persistence thread, so a reloaded scene (reset_radar) does not leave it running.
+    /// </summary>
+    private void OnDestroy() {
+        cores_atuais.rodando = false;
+    }
+
     // Processa hit de Racon/SART detectado pela varredura V2 — chama a mesma lógica da V1 usada no
     // loop de raycast cilíndrico (alinhamento com a proa + ativação do sinal visual do antirradar).
     public void ProcessarRaconSart(RaycastHit hit, Vector3 hitWorld) {
@@ -1622,6 +1629,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
         Color32[] cores = new Color32[720 * 540];
         Color32[] cores_novas = new Color32[720 * 540];
         public float trail_time = 60;
+        public volatile bool rodando = true;
         public Color32[] saida = new Color32[720 * 540];
         bool rodada;
         /// <summary>
@@ -1646,7 +1654,8 @@ public class Raycast_Radar_Script : MonoBehaviour {
         }
 
         /// <summary>
-        /// Runs forever on its own thread and merges each new frame into the persistence buffer.
+        /// Runs on its own thread until rodando is cleared, and merges each new frame into the
+        /// persistence buffer.
         /// Each pass adds the new frame's colour to the kept colour, saturating at 255, and keeps
         /// the larger alpha. Pixels fade by one step per channel each time a 1/255 share of
         /// trail_time has passed. Any exception thrown during a pass is swallowed and the loop
@@ -1657,7 +1666,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
             DateTime troca_dark = DateTime.Now;
             float ultimo_trocado = 0;
             float total_troca_dark = 0;
-            while (true) {
+            while (rodando) {
                 try {
                     for (int i = 0; i < 720 * 540; i++) {
                         float r = cores[i].r + cores_novas[i].r;

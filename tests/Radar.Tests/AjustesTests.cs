@@ -526,6 +526,15 @@ namespace Radar.Tests
             Assert.True(npc == null);
             Assert.Empty(geo.navios_npc);
             Assert.Empty(cena.Script<AIS_Script>().ais_list);
+
+            // reset_radar monta a cena de novo, e a thread de persistência da imagem da cena velha para
+            Thread persistencia = (Thread)typeof(Raycast_Radar_Script).GetField("atualizar_cor", privado).GetValue(radar);
+            GameObject velho = cena.manager;
+            Program.Executar("call Raycast_Radar_Script reset_radar");
+            cena.Passos(2);
+            Assert.True(velho == null);
+            Assert.NotNull(cena.manager);
+            Assert.True(persistencia.Join(5000));
         }
     }
 }

@@ -11,7 +11,8 @@ namespace Radar.Tests
     /// </summary>
     public class CenaFixture
     {
-        public readonly GameObject manager;
+        // O Manager da cena atual (reset_radar monta outra)
+        public GameObject manager => GameObject.FindGameObjectWithTag("Manager");
         // O que a montagem e os primeiros quadros (Awake e Start de todos os scripts) escreveram no log
         public readonly string log_inicio;
 
@@ -25,7 +26,7 @@ namespace Radar.Tests
             Console.SetError(TextWriter.Synchronized(log));
             try
             {
-                manager = Cena.Montar();
+                Cena.Montar();
                 Passos(2);
             }
             finally { Console.SetError(erro); }
