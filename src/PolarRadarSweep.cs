@@ -86,6 +86,8 @@ public class PolarRadarSweep : MonoBehaviour
     // Sweep state
     private float currentBearing = 0f;
     private float degreesPerSecond;
+    // Fraction of a noise pixel carried to the next frame
+    private float noiseRemainder;
 
     private HashSet<int> paintedPixels = new HashSet<int>();
 
@@ -641,8 +643,11 @@ public class PolarRadarSweep : MonoBehaviour
         if (bearingSpan <= 0f) return;
 
         // The pixel count scales with the image radius and the degrees swept. A frame with a
-        // larger time step gets proportionally more noise.
-        int noisePixels = (int)(noiseProbability * radarImageRadius * bearingSpan);
+        // larger time step gets proportionally more noise. The fraction left over carries to the
+        // next frame, so less than one pixel per frame still adds up.
+        noiseRemainder += noiseProbability * radarImageRadius * bearingSpan;
+        int noisePixels = (int)noiseRemainder;
+        noiseRemainder -= noisePixels;
 
         // Noise intensity range, darker than echoes.
         int minNoiseIntensity = (int)Mathf.Clamp(10f * gainMultiplier, 3f, 50f);

@@ -133,6 +133,28 @@ namespace Radar.Tests
             Assert.True(Acesos(Saida(), sul) > 5);
         }
 
+        // O ruído de fundo da V2 se acumula entre quadros: com o ganho padrão cada quadro tem menos de um pixel dele
+        [Fact]
+        public void Job2_V2_com_o_ganho_padrao_pinta_o_ruido_de_fundo()
+        {
+            PolarRadarSweep polar = cena.Script<PolarRadarSweep>();
+            float ondas = radar.waves;
+            Color32[] imagem = new Color32[radar.img_x * radar.img_y];
+            radar.stand_by = false;
+            radar.waves = 0;
+            try
+            {
+                // Duas voltas da antena em passos de 0,02 s, sem mar e sem alvos no alcance
+                for (int i = 0; i < 250; i++) polar.ExecuteSweep(imagem, radar.img_x, radar.img_y, radar.cor_radar);
+                Assert.Contains(imagem, p => p.a > 0);
+            }
+            finally
+            {
+                radar.stand_by = true;
+                radar.waves = ondas;
+            }
+        }
+
         [Fact]
         public void Job2_radar_dat_liga_a_V2_e_ajusta_a_varredura()
         {
