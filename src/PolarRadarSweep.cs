@@ -148,24 +148,24 @@ public class PolarRadarSweep : MonoBehaviour
                                 float.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out verticalBeamwidth);
                                 break;
                             case "antennaRPM":
-                                // The int keys parse with the current culture and no decimals, so
-                                // a value like "24.0" fails and leaves 0.
-                                int.TryParse(valor, out antennaRPM);
+                                // The int keys take a whole number, also written with zero decimals
+                                // such as "24.0".
+                                int.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out antennaRPM);
                                 break;
                             case "pulseLength":
                                 float.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out pulseLength);
                                 break;
                             case "azimuthSubRays":
-                                int.TryParse(valor, out azimuthSubRays);
+                                int.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out azimuthSubRays);
                                 break;
                             case "elevationSubRays":
-                                int.TryParse(valor, out elevationSubRays);
+                                int.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out elevationSubRays);
                                 break;
                             case "maxAzimuthExtentFraction":
                                 float.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out maxAzimuthExtentFraction);
                                 break;
                             case "minEchoSizePx":
-                                int.TryParse(valor, out minEchoSizePx);
+                                int.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out minEchoSizePx);
                                 break;
                             case "seaClutterIntensity":
                                 float.TryParse(valor, NumberStyles.Any, CultureInfo.InvariantCulture, out seaClutterIntensity);
