@@ -43,9 +43,8 @@ public class DragMap : MonoBehaviour
         }
         
         if (zoom_atual < 0) zoom_atual = 0;
-        // Upper clamp is hardcoded to 5, matching the six default sizes; a shorter zoom_list would
-        // throw here.
-        if (zoom_atual > 5) zoom_atual = 5;
+        // The upper clamp is the last size of zoom_list, whatever its length.
+        if (zoom_atual > zoom_list.Length - 1) zoom_atual = zoom_list.Length - 1;
 
         GetComponent<Camera>().orthographicSize = zoom_list[zoom_atual];
     }
