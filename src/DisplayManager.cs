@@ -229,8 +229,8 @@ public class DisplayManager : MonoBehaviour
     {
         yield return new WaitForEndOfFrame();
 
-        // PEGA A JANELA
-        System.IntPtr windowHandle = GetForegroundWindow();
+        // PEGA A JANELA (a deste processo, não a que estiver na frente)
+        System.IntPtr windowHandle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
 
         if (windowHandle == System.IntPtr.Zero)
         {
@@ -426,7 +426,7 @@ public class DisplayManager : MonoBehaviour
             Debug.Log($"Canvas: {canvas.name} - Render Mode: {canvas.renderMode} - {cameraInfo}");
         }
 
-        System.IntPtr windowHandle = GetForegroundWindow();
+        System.IntPtr windowHandle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
         if (windowHandle != System.IntPtr.Zero)
         {
             RECT rect;
