@@ -304,7 +304,8 @@ public class DisplayManager : MonoBehaviour
         Canvas[] allCanvases = FindObjectsOfType<Canvas>(true);
         foreach (Canvas canvas in allCanvases)
         {
-            // Only these render modes use worldCamera. Overlay canvases are not changed here.
+            // Only these render modes use worldCamera. An overlay canvas is moved by its own
+            // targetDisplay.
             if (canvas.renderMode == RenderMode.ScreenSpaceCamera || 
                 canvas.renderMode == RenderMode.WorldSpace)
             {
@@ -312,6 +313,10 @@ public class DisplayManager : MonoBehaviour
                 {
                     canvas.worldCamera.targetDisplay = displayIndex;
                 }
+            }
+            else
+            {
+                canvas.targetDisplay = displayIndex;
             }
 
             Debug.Log($"DisplayManager: Canvas '{canvas.name}' processado");

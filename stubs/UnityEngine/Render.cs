@@ -118,6 +118,7 @@ namespace UnityEngine
     {
         public RenderMode renderMode;
         public Camera worldCamera;
+        public int targetDisplay;
         public static void ForceUpdateCanvases() { }
     }
 
