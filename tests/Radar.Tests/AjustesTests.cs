@@ -57,6 +57,8 @@ namespace Radar.Tests
                 Assert.Equal(1840f, geo.lat_base);
                 string lugar = geo.seletor_localidade.options[geo.seletor_localidade.value].text;
                 Assert.EndsWith(",1840", File.ReadAllLines("config.txt").Single(l => l.StartsWith(lugar + ":")));
+                // A base também mantém o par "radar;chuva" das linhas 0 e 1
+                Assert.Equal(geo.chuva_wave.Port.ToString(), File.ReadAllLines("config.txt")[1].Split(';')[1]);
 
                 // A antena (Geolocalidade_Script) e o passo (Raycast_Radar_Script) escrevem linhas do mesmo version.txt
                 Program.Executar("set Geolocalidade_Script.pos_antena_x_input 3.5");
