@@ -110,6 +110,29 @@ namespace Radar.Tests
             Assert.Equal(nome, ajuste.nome_input.text);
         }
 
+        // Uma rota nova pelo clique direito na carta e Enter
+        void Desenhar_rota(params string[] ys)
+        {
+            Program.Executar("call Ajuste_Simulacao nova_rota");
+            Program.Executar("call Ajuste_Simulacao posicionar_rota");
+            foreach (string y in ys)
+            {
+                Program.Executar("mouse 650 " + y);
+                Program.Executar("click 1");
+                cena.Passos(2);
+            }
+            Program.Executar("key Return");
+            cena.Passos(2);
+        }
+
+        // Um arquivo de rota (o nome na linha 0, depois os pontos "x;z") carregado pelo editor
+        void Carregar_rota(string nome, params string[] pontos)
+        {
+            Directory.CreateDirectory("Routes");
+            File.WriteAllLines("Routes/" + nome + ".route", new[] { nome }.Concat(pontos).ToArray());
+            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/" + nome + ".route");
+        }
+
         static string Ais(string sentenca) => Biblioteca_Utilidades.ResolverAISMsg(sentenca.Split(',')[5]);
 
         [Fact]
@@ -130,18 +153,9 @@ namespace Radar.Tests
                 Vector3 pos = ajuste.pos_atual;
 
                 // Uma rota circular de dois pontos, clique direito em cada um e Enter
-                Program.Executar("call Ajuste_Simulacao nova_rota");
+                Desenhar_rota("450", "500");
                 Program.Executar("set Ajuste_Simulacao.route_name_input RotaG4");
                 Program.Executar("set Ajuste_Simulacao.rota_circular True");
-                Program.Executar("call Ajuste_Simulacao posicionar_rota");
-                foreach (string y in new[] { "450", "500" })
-                {
-                    Program.Executar("mouse 650 " + y);
-                    Program.Executar("click 1");
-                    cena.Passos(2);
-                }
-                Program.Executar("key Return");
-                cena.Passos(2);
                 Program.Executar("call Ajuste_Simulacao finalizar_rotas");
                 int rota = ajuste.rotas_dropdown.options.FindIndex(o => o.text == "RotaG4");
                 Assert.Equal(3, ajuste.rota_list[rota].Count);
@@ -202,11 +216,9 @@ namespace Radar.Tests
         [InlineData("12,5;-30,25")]
         public void Carregar_rota_le_os_pontos_a_altura_10(string linha)
         {
-            Directory.CreateDirectory("Routes");
-            File.WriteAllLines("Routes/RotaArq.route", new[] { "RotaArq", linha, "0;0" });
             // rota_qtd, o índice da rota que entra, é o número de opções do dropdown
             int n = ajuste.rotas_dropdown.options.Count;
-            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaArq.route");
+            Carregar_rota("RotaArq", linha, "0;0");
             Assert.Equal(new Vector3(12.5f, 10, -30.25f), ajuste.rota_list[n][0]);
             Assert.Equal(2, ajuste.rota_list[n].Count);
             Assert.Equal("RotaArq", ajuste.rotas_dropdown.options[^1].text);
@@ -219,9 +231,7 @@ namespace Radar.Tests
             geo.resetar_radar();
             try
             {
-                Directory.CreateDirectory("Routes");
-                File.WriteAllLines("Routes/RotaNpcG4.route", new[] { "RotaNpcG4", "0;0", "10;10" });
-                Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaNpcG4.route");
+                Carregar_rota("RotaNpcG4", "0;0", "10;10");
                 File.WriteAllLines("g4.npc", new[] { "G4N;710000042;150;30;45;9.5;40;RotaNpcG4;False;100,5;-200.25" });
                 Program.Executar("call Ajuste_Simulacao carregar_npc g4.npc");
                 Ship_Script s = geo.navios_npc[0].GetComponent<Ship_Script>();
@@ -262,10 +272,8 @@ namespace Radar.Tests
         [Fact]
         public void Editar_rota_circular_tira_e_devolve_o_ponto_de_fechamento()
         {
-            Directory.CreateDirectory("Routes");
-            File.WriteAllLines("Routes/RotaCircG4.route", new[] { "RotaCircG4", "0;0", "50;0", "0;0" });
             int n = ajuste.rotas_dropdown.options.Count;
-            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaCircG4.route");
+            Carregar_rota("RotaCircG4", "0;0", "50;0", "0;0");
             ajuste.rota_circular.isOn = false;
             Program.Executar("call Ajuste_Simulacao editar_rota " + n);
             Assert.True(ajuste.rota_circular.isOn);
@@ -276,31 +284,13 @@ namespace Radar.Tests
             Assert.Equal(ajuste.rota_list[n][0], ajuste.rota_list[n][2]);
         }
 
-        // Uma rota nova pelo clique direito na carta e Enter
-        void Desenhar_rota(params string[] ys)
-        {
-            Program.Executar("call Ajuste_Simulacao nova_rota");
-            Program.Executar("call Ajuste_Simulacao posicionar_rota");
-            foreach (string y in ys)
-            {
-                Program.Executar("mouse 650 " + y);
-                Program.Executar("click 1");
-                cena.Passos(2);
-            }
-            Program.Executar("key Return");
-            cena.Passos(2);
-        }
-
         // Editar uma rota aberta depois de uma circular não a fecha; depois de editar, uma rota nova é criada; a cancelada não deixa pontos
         [Fact]
         public void Rotas_editadas_ou_canceladas_nao_mudam_a_rota_seguinte()
         {
-            Directory.CreateDirectory("Routes");
-            File.WriteAllLines("Routes/RotaCircG5.route", new[] { "RotaCircG5", "0;0", "50;0", "0;0" });
-            File.WriteAllLines("Routes/RotaAbertaG5.route", new[] { "RotaAbertaG5", "0;0", "50;0", "50;50" });
             int n = ajuste.rotas_dropdown.options.Count;
-            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaCircG5.route");
-            Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaAbertaG5.route");
+            Carregar_rota("RotaCircG5", "0;0", "50;0", "0;0");
+            Carregar_rota("RotaAbertaG5", "0;0", "50;0", "50;50");
             Program.Executar("call Ajuste_Simulacao editar_rota " + n);
             Program.Executar("call Ajuste_Simulacao finalizar_rotas");
             Program.Executar("call Ajuste_Simulacao editar_rota " + (n + 1));
@@ -325,9 +315,7 @@ namespace Radar.Tests
             geo.resetar_radar();
             try
             {
-                Directory.CreateDirectory("Routes");
-                File.WriteAllLines("Routes/RotaNpcG5.route", new[] { "RotaNpcG5", "0;0", "10;10" });
-                Program.Executar("call Ajuste_Simulacao carregar_rota Routes/RotaNpcG5.route");
+                Carregar_rota("RotaNpcG5", "0;0", "10;10");
                 foreach (string nome in new[] { "ComRotaG5", "SemRotaG5" })
                 {
                     Program.Executar("call Ajuste_Simulacao novo_npc");
