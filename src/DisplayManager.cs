@@ -19,9 +19,6 @@ public class DisplayManager : MonoBehaviour
     private static extern System.IntPtr FindWindow(string lpClassName, string lpWindowName);
 
     [DllImport("user32.dll")]
-    private static extern System.IntPtr GetForegroundWindow();
-
-    [DllImport("user32.dll")]
     private static extern bool SetWindowPos(System.IntPtr hWnd, System.IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
 
     [DllImport("user32.dll")]
