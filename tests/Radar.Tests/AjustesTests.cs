@@ -13,9 +13,9 @@ using Xunit;
 namespace Radar.Tests
 {
     /// <summary>
-    /// Ajustes e periféricos: carta e geodésia com config.txt e version.txt (job 18), modo noturno e carta (19),
-    /// teclado Furuno na porta serial (20), escolha de tela (21), licença e teste (22), câmera da carta, botões do
-    /// editor, Movimento_teste e reset (23).
+    /// Ajustes e periféricos: carta e geodésia com config.txt e version.txt, modo noturno e carta,
+    /// teclado Furuno na porta serial, escolha de tela, licença e teste, câmera da carta, botões do editor,
+    /// Movimento_teste e reset.
     /// </summary>
     [Collection("Cena")]
     public class AjustesTests
@@ -46,7 +46,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job18_ajustes_de_carta_e_radar_sao_gravados_e_valem()
+        public void Ajustes_de_carta_e_radar_sao_gravados_e_valem()
         {
             string[] config = File.ReadAllLines("config.txt"), version = File.ReadAllLines("version.txt");
             bool carta = geo.carta_toggle.isOn;
@@ -97,7 +97,7 @@ namespace Radar.Tests
         [InlineData("en-US", "1,5")]
         [InlineData("pt-BR", "1.5")]
         [InlineData("pt-BR", "1,5")]
-        public void Job18_ajustes_aceitam_ponto_ou_virgula_em_qualquer_cultura(string cultura, string texto)
+        public void Ajustes_aceitam_ponto_ou_virgula_em_qualquer_cultura(string cultura, string texto)
         {
             string[] config = File.ReadAllLines("config.txt"), version = File.ReadAllLines("version.txt");
             CultureInfo antes = CultureInfo.CurrentCulture;
@@ -120,7 +120,7 @@ namespace Radar.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void Job18_localidade_usa_a_base_do_config_ou_a_da_latitude_da_carta(bool com_linha)
+        public void Localidade_usa_a_base_do_config_ou_a_da_latitude_da_carta(bool com_linha)
         {
             string[] config = File.ReadAllLines("config.txt"), version = File.ReadAllLines("version.txt");
             try
@@ -142,7 +142,7 @@ namespace Radar.Tests
 
         // No modo simulação as entradas 4 a 10 da lista são as cartas 9 a 15, cada uma remapeada uma só vez
         [Fact]
-        public void Job18_no_modo_simulacao_a_entrada_4_da_lista_e_a_carta_9()
+        public void No_modo_simulacao_a_entrada_4_da_lista_e_a_carta_9()
         {
             string[] config = File.ReadAllLines("config.txt"), version = File.ReadAllLines("version.txt");
             radar.modo_simulacao.isOn = true;
@@ -163,7 +163,7 @@ namespace Radar.Tests
         [Theory]
         [InlineData(1, 8, 2)]
         [InlineData(0, 16, 8)]
-        public void Job18_versao_escolhe_a_faixa_do_ganho_e_fica_no_version(int versao, float maximo, float ganho)
+        public void Versao_escolhe_a_faixa_do_ganho_e_fica_no_version(int versao, float maximo, float ganho)
         {
             string[] version = File.ReadAllLines("version.txt");
             float antes = radar.ganho_slider.value;
@@ -183,7 +183,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job19_modo_noturno_e_carta()
+        public void Modo_noturno_e_carta()
         {
             Modo_Noturno noturno = cena.Script<Modo_Noturno>();
             // As marcas da escala somem por alguns quadros a cada troca de escala
@@ -267,7 +267,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job20_codigo_do_teclado_na_porta_serial_muda_a_escala()
+        public void Codigo_do_teclado_na_porta_serial_muda_a_escala()
         {
             int antes = radar.range_atual;
             radar.alterar_range(3 - antes);
@@ -304,7 +304,7 @@ namespace Radar.Tests
         [InlineData("A44,30", 1)]
         [InlineData("A44,70", -1)]
         [InlineData("A44,50", 0)]
-        public void Job20_botao_giratorio_do_ganho_sobe_abaixo_de_50_e_desce_acima(string codigo, float passo)
+        public void Botao_giratorio_do_ganho_sobe_abaixo_de_50_e_desce_acima(string codigo, float passo)
         {
             float antes = radar.ganho_slider.value;
             float ganho = radar.ganho_slider.value = 8;
@@ -322,7 +322,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job20_tecla_repetida_vale_uma_vez_ate_soltar_e_trackball_move_o_cursor()
+        public void Tecla_repetida_vale_uma_vez_ate_soltar_e_trackball_move_o_cursor()
         {
             int antes = radar.range_atual;
             radar.alterar_range(3 - antes);
@@ -353,7 +353,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job21_ctrl_d_abre_a_janela_e_a_lista_de_telas_grava_a_escolha()
+        public void Ctrl_d_abre_a_janela_e_a_lista_de_telas_grava_a_escolha()
         {
             DisplayManager telas = cena.Script<DisplayManager>();
             bool janela = telas.janela_screen.activeSelf;
@@ -374,7 +374,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job22_sem_licenca_o_teste_de_10_minutos_encerra_o_programa()
+        public void Sem_licenca_o_teste_de_10_minutos_encerra_o_programa()
         {
             FieldInfo inicio = typeof(Raycast_Radar_Script).GetField("start_time", privado);
             DateTime antes = (DateTime)inicio.GetValue(radar);
@@ -399,7 +399,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job22_chave_gerada_para_outro_endereco_e_recusada_nesta_maquina()
+        public void Chave_gerada_para_outro_endereco_e_recusada_nesta_maquina()
         {
             MACAddressEncryption chave = cena.Script<MACAddressEncryption>();
             // Um endereço digitado que não é o desta máquina
@@ -425,7 +425,7 @@ namespace Radar.Tests
         [InlineData("0A1B2C")]
         [InlineData("000000000000XY")]
         [InlineData("00000000000017")]
-        public void Job22_key_dat_com_chave_errada_nao_valida(string chave)
+        public void Key_dat_com_chave_errada_nao_valida(string chave)
         {
             MACAddressEncryption mac = cena.Script<MACAddressEncryption>();
             string[] antes = File.Exists("key.dat") ? File.ReadAllLines("key.dat") : null;
@@ -447,7 +447,7 @@ namespace Radar.Tests
         [InlineData(0, 1)]
         [InlineData(1, 1)]
         [InlineData(11, 0)]
-        public void Job22_contador_de_meses_do_t_valid(int meses, int passados)
+        public void Contador_de_meses_do_t_valid(int meses, int passados)
         {
             int atual = DateTime.Now.Month;
             int anterior = ((atual - 1 - meses) % 12 + 12) % 12 + 1;
@@ -472,7 +472,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job23_carta_arrasta_e_amplia_botoes_do_editor_movimento_e_reset()
+        public void Carta_arrasta_e_amplia_botoes_do_editor_movimento_e_reset()
         {
             // Câmera da carta: arrastar para a direita leva a câmera para a esquerda; a roda troca o zoom
             Ajuste_Simulacao editor = cena.Script<Ajuste_Simulacao>();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Radar.Tests
 {
-    /// <summary>Jobs 11 (manual radar targets) and 12 (EBL/VRM, parallel index lines, heading line, rings).</summary>
+    /// <summary>Manual radar targets; EBL/VRM, parallel index lines, heading line and rings.</summary>
     [Collection("Cena")]
     public class AlvosTests
     {
@@ -57,7 +57,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job11_um_clique_longo_adquire_um_alvo_que_fica_valido_preenche_a_tabela_e_a_tecla_Delete_apaga()
+        public void Um_clique_longo_adquire_um_alvo_que_fica_valido_preenche_a_tabela_e_a_tecla_Delete_apaga()
         {
             try
             {
@@ -169,6 +169,8 @@ namespace Radar.Tests
         {
             try
             {
+                // O navio próprio parado (um teste anterior pode tê-lo deixado andando pelo VTG)
+                radar.navio.GetComponent<Ship_Script>().sog = 0;
                 Npc(500, z, "0.5");
                 Program.Executar("call AIS_Script preencher_tabela 999000001");
                 Assert.Equal((cpa, tcpa), (ais.cpa_ais.text, ais.tcpa_ais.text));
@@ -216,7 +218,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job12_o_mouse_ajusta_o_circulo_e_a_marcacao_com_leitura_verdadeira_e_relativa()
+        public void O_mouse_ajusta_o_circulo_e_a_marcacao_com_leitura_verdadeira_e_relativa()
         {
             Ship_Script proprio = radar.navio.GetComponent<Ship_Script>();
             float hdg = proprio.hdg;

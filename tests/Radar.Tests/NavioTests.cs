@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Radar.Tests
 {
-    /// <summary>Ship_Script (issue 4) na cena do início: movimento, rotas, orientação e textos de posição.</summary>
+    /// <summary>Ship_Script na cena do início: movimento, rotas, orientação e textos de posição.</summary>
     [Collection("Cena")]
     public class NavioTests
     {

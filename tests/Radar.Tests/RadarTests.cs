@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Radar.Tests
 {
-    /// <summary>A imagem do radar e a sua apresentação (jobs 1 a 7 e 13), pelos comandos do início.</summary>
+    /// <summary>A imagem do radar e a sua apresentação, pelos comandos do início.</summary>
     [Collection("Cena")]
     public class RadarTests
     {
@@ -73,7 +73,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job1_V1_pinta_o_navio_na_sua_marcacao_e_distancia_e_a_persistencia_o_guarda()
+        public void V1_pinta_o_navio_na_sua_marcacao_e_distancia_e_a_persistencia_o_guarda()
         {
             GameObject npc = Navio(new Vector3(400, 0, 0));
             var leste = Pixel(npc.transform.position);
@@ -99,7 +99,7 @@ namespace Radar.Tests
         [InlineData("set Teclado_Furuno.sea 0")]
         [InlineData("call Raycast_Radar_Script selecionar_chuva 3")]
         [InlineData("set Raycast_Radar_Script.ganho_slider 16")]
-        public void Job1_mar_chuva_e_ganho_mudam_o_que_se_pinta(string comando)
+        public void Mar_chuva_e_ganho_mudam_o_que_se_pinta(string comando)
         {
             GameObject npc = Navio(new Vector3(400, 0, 0));
             // 81° a 88,2°: nenhuma limpeza da saída no meio
@@ -116,7 +116,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job2_V2_por_Ctrl_P_pinta_o_mesmo_navio()
+        public void V2_por_Ctrl_P_pinta_o_mesmo_navio()
         {
             HostInput.KeyDown(KeyCode.LeftControl);
             Exec("key P");
@@ -135,7 +135,7 @@ namespace Radar.Tests
 
         // O ruído de fundo da V2 se acumula entre quadros: com o ganho padrão cada quadro tem menos de um pixel dele
         [Fact]
-        public void Job2_V2_com_o_ganho_padrao_pinta_o_ruido_de_fundo()
+        public void V2_com_o_ganho_padrao_pinta_o_ruido_de_fundo()
         {
             PolarRadarSweep polar = cena.Script<PolarRadarSweep>();
             float ondas = radar.waves;
@@ -156,7 +156,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job2_radar_dat_liga_a_V2_e_ajusta_a_varredura()
+        public void Radar_dat_liga_a_V2_e_ajusta_a_varredura()
         {
             PolarRadarSweep polar = cena.Script<PolarRadarSweep>();
             System.IO.File.WriteAllLines("radar.dat", new[] { "usarPolar;true", "antennaRPM;48", "horizontalBeamwidth;1,5", "chave;desconhecida", "sem separador" });
@@ -180,7 +180,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job3_o_alcance_muda_texto_camera_aneis_e_escala()
+        public void O_alcance_muda_texto_camera_aneis_e_escala()
         {
             Radar_Offcenter_Script ro = cena.Script<Radar_Offcenter_Script>();
             Lines_Control lc = cena.Script<Lines_Control>();
@@ -229,7 +229,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job4_com_rastro_OFF_o_eco_pintado_se_apaga()
+        public void Com_rastro_OFF_o_eco_pintado_se_apaga()
         {
             GameObject npc = Navio(new Vector3(400, 0, 0));
             var leste = Pixel(npc.transform.position);
@@ -245,7 +245,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job5_cores_e_brilho()
+        public void Cores_e_brilho()
         {
             while (radar.cor_atual_radar != 2) radar.trocar_cor_radar();
             Exec("call Raycast_Radar_Script trocar_cor_radar");
@@ -267,7 +267,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job6_apresentacao_modos_movimento_verdadeiro_descentrado_e_stand_by()
+        public void Apresentacao_modos_movimento_verdadeiro_descentrado_e_stand_by()
         {
             Vector3 inicio = radar.navio.transform.position;
             proprio.hdg = 30;
@@ -316,7 +316,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job7_o_cursor_le_marcacao_distancia_e_posicao_sem_GPS()
+        public void O_cursor_le_marcacao_distancia_e_posicao_sem_GPS()
         {
             Geolocalidade_Script g = cena.Script<Geolocalidade_Script>();
             Vector3 inicio = radar.navio.transform.position;
@@ -347,7 +347,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job13_escala_de_marcacoes_360_marcas_e_36_rotulos_no_circulo()
+        public void Escala_de_marcacoes_360_marcas_e_36_rotulos_no_circulo()
         {
             Radar_Offcenter_Script ro = cena.Script<Radar_Offcenter_Script>();
             cena.Passos(5);

@@ -107,7 +107,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job8_gga_vtg_hdt_por_tcp_movem_giram_e_preenchem_os_mostradores()
+        public void Gga_vtg_hdt_por_tcp_movem_giram_e_preenchem_os_mostradores()
         {
             using Par par = new Par();
             Conectar(tcp, "ip_input", "porta_input", par);
@@ -138,7 +138,7 @@ namespace Radar.Tests
 
         // O cliente guarda só o que leu; quando o equipamento fecha a conexão, ele se desliga
         [Fact]
-        public void Job8_uma_mensagem_curta_chega_inteira_e_o_fechamento_desliga_o_cliente()
+        public void Uma_mensagem_curta_chega_inteira_e_o_fechamento_desliga_o_cliente()
         {
             Par par = new Par();
             Conectar(tcp, "ip_input", "porta_input", par);
@@ -150,7 +150,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job8_sem_gnss_por_30_s_o_alarme_soa_e_o_reconhecimento_o_cala()
+        public void Sem_gnss_por_30_s_o_alarme_soa_e_o_reconhecimento_o_cala()
         {
             FieldInfo tempo_gps = typeof(Geolocalidade_Script).GetField("tempo_gps", BindingFlags.Instance | BindingFlags.NonPublic);
             AudioSource som = geo.alarme_GNSS.GetComponent<AudioSource>();
@@ -288,7 +288,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job9_ais_cria_nomeia_dimensiona_e_enche_a_tabela_com_cpa()
+        public void Ais_cria_nomeia_dimensiona_e_enche_a_tabela_com_cpa()
         {
             using Par par = new Par();
             Conectar(tcp, "ip_input", "porta_input", par);
@@ -368,7 +368,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job10_tmtgt_cria_alvos_poe_e_tira_sart_e_da_o_navio_proprio()
+        public void Tmtgt_cria_alvos_poe_e_tira_sart_e_da_o_navio_proprio()
         {
             Vector3 pos = radar.navio.transform.position, contorno = geo.contorno_navio.transform.localScale;
             float comprimento = proprio.comprimento, largura = proprio.largura;
@@ -460,7 +460,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void Job17_r_sea_e_rrain_pela_segunda_conexao_ajustam_mar_e_chuva()
+        public void R_sea_e_rrain_pela_segunda_conexao_ajustam_mar_e_chuva()
         {
             using Par par = new Par();
             Conectar(geo.chuva_wave, "ip_wave_input", "port_wave_input", par);

@@ -484,7 +484,7 @@ namespace Radar.Tests
             finally { Encerrar(); }
         }
 
-        // Server (issue 5): o que um cliente envia chega a ultima_msg; fechar e reiniciar volta a atender
+        // Server: o que um cliente envia chega a ultima_msg; fechar e reiniciar volta a atender
         [Fact]
         public void Server_recebe_do_cliente_e_reinicia_depois_de_fechar()
         {
