@@ -4,7 +4,6 @@ public class DragMap : MonoBehaviour
 {
     float dist;
     Vector3 MouseStart;
-    Vector3 derp;
     // Start is called before the first frame update
     void Start()
     {
@@ -26,12 +25,12 @@ public class DragMap : MonoBehaviour
         }
         else if (Input.GetMouseButton(0))
         {
-            Vector3 teste = new Vector3(Input.mousePosition.x, Input.mousePosition.y, dist);
-            teste = GetComponent<Camera>().ScreenToWorldPoint(teste);
-            teste.y = transform.position.y;
+            Vector3 mouse_atual = new Vector3(Input.mousePosition.x, Input.mousePosition.y, dist);
+            mouse_atual = GetComponent<Camera>().ScreenToWorldPoint(mouse_atual);
+            mouse_atual.y = transform.position.y;
             // Subtracting the cursor's world offset from the grab point keeps the grabbed world
             // spot under the cursor each frame; y is pinned so only x/z move.
-            transform.position -= teste - MouseStart;
+            transform.position -= mouse_atual - MouseStart;
         }
 
         if (Input.mouseScrollDelta.y < 0)
