@@ -54,14 +54,14 @@ public class Modo_Noturno : MonoBehaviour
         Camera cam = script_raycast.main_camera;
         float offset_x = script_raycast.offset_img_x;
         float offset_y = script_raycast.offset_img_y;
-        float dir = Mathf.Sin(cam.transform.eulerAngles.y*Mathf.Deg2Rad);
-        float dir2 = Mathf.Cos(cam.transform.eulerAngles.y*Mathf.Deg2Rad);
+        float sen_head = Mathf.Sin(cam.transform.eulerAngles.y*Mathf.Deg2Rad);
+        float cos_head = Mathf.Cos(cam.transform.eulerAngles.y*Mathf.Deg2Rad);
         for (int i = 0; i < cartas.Length; i++)
         {
             // Rotates the image offset by the camera yaw and adds it to the base position. With
-            // yaw 90, dir=1 and dir2=0, so x gains offset_y and z loses offset_x. Height is fixed
+            // yaw 90, sen_head=1 and cos_head=0, so x gains offset_y and z loses offset_x. Height is fixed
             // at -12.
-            cartas[i].transform.localPosition = new Vector3(pos_base[i].x + offset_x * dir2 + offset_y * dir, -12, pos_base[i].z + offset_y * dir2 + offset_x * (-dir));
+            cartas[i].transform.localPosition = new Vector3(pos_base[i].x + offset_x * cos_head + offset_y * sen_head, -12, pos_base[i].z + offset_y * cos_head + offset_x * (-sen_head));
         }
     }
 
