@@ -74,13 +74,12 @@ public class Click_Alvo_Script : MonoBehaviour
             if(ais_relacionado == null)
             {
                 Camera temp_cam = manager.GetComponent<Raycast_Radar_Script>().main_camera;
-                GameObject temp_navio = manager.GetComponent<Raycast_Radar_Script>().navio;
                 Vector3 NewPosition = new Vector3();
                 float img_pos_x = manager.GetComponent<Raycast_Radar_Script>().offset_img_x;
                 float img_pos_y = manager.GetComponent<Raycast_Radar_Script>().offset_img_y;
-                float xcos = Mathf.Cos(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
-                float zcos = Mathf.Sin(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
-                NewPosition = new Vector3(pos_atual.x + img_pos_x * xcos + img_pos_y * zcos, 0, pos_atual.z + img_pos_y * xcos + img_pos_x * -zcos);
+                float cos_cam = Mathf.Cos(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
+                float sen_cam = Mathf.Sin(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
+                NewPosition = new Vector3(pos_atual.x + img_pos_x * cos_cam + img_pos_y * sen_cam, 0, pos_atual.z + img_pos_y * cos_cam + img_pos_x * -sen_cam);
 
                 NewPosition = temp_cam.WorldToScreenPoint(NewPosition);
                 transform.position = NewPosition;
@@ -102,13 +101,13 @@ public class Click_Alvo_Script : MonoBehaviour
                 {
                     GetComponent<Image>().color = new Color(1, 1, 0);
                     nome_txt.color = new Color(1, 1, 0);
-                    ultima_cor = new Color(1, 1, 0); ;
+                    ultima_cor = new Color(1, 1, 0);
                 }
                 else
                 {
                     GetComponent<Image>().color = new Color(1, 0, 0);
                     nome_txt.color = new Color(1, 0, 0);
-                    ultima_cor = new Color(1, 0, 0); ;
+                    ultima_cor = new Color(1, 0, 0);
                 }
                 if (!desligando)
                 {
@@ -147,24 +146,23 @@ public class Click_Alvo_Script : MonoBehaviour
             {
                 List<GameObject> list_ais_alvo = manager.GetComponent<AIS_Script>().ais_list;
                 
-                float meninor = 9999;
+                float menor_distancia = 9999;
                 for (int i = 0; i < list_ais_alvo.Count; i++)
                 {
-                    Vector3 mousePos;
-                    mousePos = manager.GetComponent<Raycast_Radar_Script>().main_camera.ScreenToWorldPoint(transform.position);
+                    Vector3 pos_alvo = manager.GetComponent<Raycast_Radar_Script>().main_camera.ScreenToWorldPoint(transform.position);
 
                     Camera temp_cam = manager.GetComponent<Raycast_Radar_Script>().main_camera;
 
                     float img_pos_x = manager.GetComponent<Raycast_Radar_Script>().offset_img_x;
                     float img_pos_y = manager.GetComponent<Raycast_Radar_Script>().offset_img_y;
-                    float xcos = Mathf.Cos(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
-                    float zcos = Mathf.Sin(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
-                    mousePos = new Vector3(mousePos.x - img_pos_x * xcos - img_pos_y * zcos, 0, mousePos.z - img_pos_y * xcos - img_pos_x * -zcos);
-                    float distancia = Vector3.Distance(list_ais_alvo[i].GetComponent<Click_Alvo_Script>().navio_relacionado.transform.position, mousePos);
+                    float cos_cam = Mathf.Cos(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
+                    float sen_cam = Mathf.Sin(temp_cam.transform.eulerAngles.y * Mathf.PI / 180);
+                    pos_alvo = new Vector3(pos_alvo.x - img_pos_x * cos_cam - img_pos_y * sen_cam, 0, pos_alvo.z - img_pos_y * cos_cam - img_pos_x * -sen_cam);
+                    float distancia = Vector3.Distance(list_ais_alvo[i].GetComponent<Click_Alvo_Script>().navio_relacionado.transform.position, pos_alvo);
 
-                    if (distancia < 150 && distancia < meninor)
+                    if (distancia < 150 && distancia < menor_distancia)
                     {
-                        meninor = distancia;
+                        menor_distancia = distancia;
                         ais_relacionado = list_ais_alvo[i];
                         navio_relacionado = list_ais_alvo[i].GetComponent<Click_Alvo_Script>().navio_relacionado;
                         but_MMSI = list_ais_alvo[i].GetComponent<Click_Alvo_Script>().but_MMSI + nome_txt.text;
