@@ -185,7 +185,6 @@ public class Lines_Control : MonoBehaviour
 
 	void ajustando_linha_proa()
 	{
-		this.GetComponent<Raycast_Radar_Script>();
 		reference.transform.position = Vector3.zero;
 		linha_proa.SetPosition(0, Vector3.zero);
 		// The heading line is drawn in the parent's local frame, so the ship's own yaw is
@@ -202,8 +201,8 @@ public class Lines_Control : MonoBehaviour
 		if (LineDrawer.gameObject.transform.parent.name == "Aneis")
 		{
 			float x;
-			float y;
-			float z = 0f;
+			float y = 0f;
+			float z;
 			int res = 100;
 
 			float angle = 0f;
@@ -214,17 +213,17 @@ public class Lines_Control : MonoBehaviour
 			for (int i = 0; i < (res + 1); i++)
 			{
 				x = Mathf.Sin(Mathf.Deg2Rad * angle) * radius;
-				y = Mathf.Cos(Mathf.Deg2Rad * angle) * radius;
+				z = Mathf.Cos(Mathf.Deg2Rad * angle) * radius;
 
-				LineDrawer.SetPosition(i, new Vector3(x, z, y));
+				LineDrawer.SetPosition(i, new Vector3(x, y, z));
 				angle += (360f / res);
 			}
 		}
 		else
 		{
 			float x;
-			float y;
-			float z = 0f;
+			float y = 0f;
+			float z;
 			int res = 100;
 
 			float angle = 0f;
@@ -234,9 +233,9 @@ public class Lines_Control : MonoBehaviour
 			for (int i = 0; i < (res + 1); i++)
 			{
 				x = Mathf.Sin(Mathf.Deg2Rad * angle) * radius + ownship_real.transform.position.x;
-				y = Mathf.Cos(Mathf.Deg2Rad * angle) * radius + ownship_real.transform.position.z;
+				z = Mathf.Cos(Mathf.Deg2Rad * angle) * radius + ownship_real.transform.position.z;
 
-				LineDrawer.SetPosition(i, new Vector3(x, z, y));
+				LineDrawer.SetPosition(i, new Vector3(x, y, z));
 				angle += (360f / res);
 			}
 		}
@@ -1010,14 +1009,14 @@ public class Lines_Control : MonoBehaviour
 
 	void calcular_oc_vrm_ebl()
 	{
-		Raycast_Radar_Script temp_script = this.GetComponent<Raycast_Radar_Script>();
+		Raycast_Radar_Script radar = this.GetComponent<Raycast_Radar_Script>();
 		float heading = pos_navio.transform.eulerAngles.y;
 
 		if (oc_ebl1 != Vector3.zero)
 		{
 			// The off-centre point is shifted by the camera's movement since the click, so it
 			// stays fixed on the picture.
-			ebl1.gameObject.transform.position = new Vector3(oc_ebl1.x + temp_script.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + temp_script.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, oc_ebl1.z + temp_script.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - temp_script.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
+			ebl1.gameObject.transform.position = new Vector3(oc_ebl1.x + radar.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + radar.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, oc_ebl1.z + radar.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - radar.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
 		}
 		else
 		{
@@ -1027,7 +1026,7 @@ public class Lines_Control : MonoBehaviour
 		}
 		if (oc_ebl2 != Vector3.zero)
 		{
-			ebl2.gameObject.transform.position = new Vector3(oc_ebl2.x + temp_script.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + temp_script.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, oc_ebl2.z + temp_script.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - temp_script.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
+			ebl2.gameObject.transform.position = new Vector3(oc_ebl2.x + radar.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + radar.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, oc_ebl2.z + radar.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - radar.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
 		}
 		else
 		{
@@ -1035,7 +1034,7 @@ public class Lines_Control : MonoBehaviour
 		}
 		if (oc_ebl1 != Vector3.zero)
 		{
-			vrm1.gameObject.transform.position = new Vector3(oc_ebl1.x + temp_script.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + temp_script.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, oc_ebl1.z + temp_script.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - temp_script.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
+			vrm1.gameObject.transform.position = new Vector3(oc_ebl1.x + radar.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + radar.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, oc_ebl1.z + radar.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - radar.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
 		}
 		else
 		{
@@ -1043,7 +1042,7 @@ public class Lines_Control : MonoBehaviour
 		}
 		if (oc_ebl2 != Vector3.zero)
 		{
-			vrm2.gameObject.transform.position = new Vector3(oc_ebl2.x + temp_script.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + temp_script.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, oc_ebl2.z + temp_script.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - temp_script.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
+			vrm2.gameObject.transform.position = new Vector3(oc_ebl2.x + radar.offset_img_x * Mathf.Cos(heading * Mathf.Deg2Rad) + radar.offset_img_y * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, oc_ebl2.z + radar.offset_img_y * Mathf.Cos(heading * Mathf.Deg2Rad) - radar.offset_img_x * Mathf.Sin(heading * Mathf.Deg2Rad) - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
 		}
 		else
 		{
@@ -1070,21 +1069,20 @@ public class Lines_Control : MonoBehaviour
 				// This draws a 5-point cross: up, down, back to the centre, right, left. Each arm
 				// is range/60 long. For example, an 11112 m range gives 185.2 m arms.
 				ebl1_center.positionCount = 5;
-				Raycast_Radar_Script temp_cone = this.GetComponent<Raycast_Radar_Script>();
 
 				reference.transform.position = screenPos;
 				
 				reference.transform.eulerAngles = new Vector3(0, 0, 0);
-				reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 				ebl1_center.SetPosition(0, reference.transform.position);
-				reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 				ebl1_center.SetPosition(1, reference.transform.position);
-				reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 				ebl1_center.SetPosition(2, reference.transform.position);
 				reference.transform.eulerAngles = new Vector3(0, 90, 0);
-				reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 				ebl1_center.SetPosition(3, reference.transform.position);
-				reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 				ebl1_center.SetPosition(4, reference.transform.position);
 
 
@@ -1110,20 +1108,19 @@ public class Lines_Control : MonoBehaviour
 
 				ebl2_center.gameObject.SetActive(true);
 				ebl2_center.positionCount = 5;
-				Raycast_Radar_Script temp_cone = this.GetComponent<Raycast_Radar_Script>();
 				reference.transform.position = screenPos;
 				
 				reference.transform.eulerAngles = new Vector3(0, 0, 0);
-				reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 				ebl2_center.SetPosition(0, reference.transform.position);
-				reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 				ebl2_center.SetPosition(1, reference.transform.position);
-				reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 				ebl2_center.SetPosition(2, reference.transform.position);
 				reference.transform.eulerAngles = new Vector3(0, 90, 0);
-				reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 				ebl2_center.SetPosition(3, reference.transform.position);
-				reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+				reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 				ebl2_center.SetPosition(4, reference.transform.position);
 				oc_vrm2_bool = oc_ebl2_bool = false;
 				navio_pos_rel_2 = this.GetComponent<Raycast_Radar_Script>().navio.transform.position;
@@ -1168,41 +1165,41 @@ public class Lines_Control : MonoBehaviour
 		if (ebl1_center.gameObject.activeSelf)
 		{
 			ebl1_center.positionCount = 5;
-			Raycast_Radar_Script temp_cone = this.GetComponent<Raycast_Radar_Script>();
+			Raycast_Radar_Script radar = this.GetComponent<Raycast_Radar_Script>();
 			// The cross is rebuilt every frame from the own ship's position, where the line starts,
 			// so it follows the moving picture even while the line is off.
 			reference.transform.position = new Vector3(ownship_real.transform.position.x + oc_ebl1.x - (this.main_camera.transform.position.x - this.navio_pos_rel_1.x), 0f, ownship_real.transform.position.z + oc_ebl1.z - (this.main_camera.transform.position.z - this.navio_pos_rel_1.z));
 			
 			reference.transform.eulerAngles = new Vector3(0, 0, 0);
-			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 			ebl1_center.SetPosition(0, reference.transform.position);
-			reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 			ebl1_center.SetPosition(1, reference.transform.position);
-			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 			ebl1_center.SetPosition(2, reference.transform.position);
 			reference.transform.eulerAngles = new Vector3(0, 90, 0);
-			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 			ebl1_center.SetPosition(3, reference.transform.position);
-			reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 			ebl1_center.SetPosition(4, reference.transform.position);
 		}
 		if (ebl2_center.gameObject.activeSelf)
 		{
 			ebl2_center.positionCount = 5;
-			Raycast_Radar_Script temp_cone = this.GetComponent<Raycast_Radar_Script>();
+			Raycast_Radar_Script radar = this.GetComponent<Raycast_Radar_Script>();
 			reference.transform.position = new Vector3(ownship_real.transform.position.x + oc_ebl2.x - (this.main_camera.transform.position.x - this.navio_pos_rel_2.x), 0f, ownship_real.transform.position.z + oc_ebl2.z - (this.main_camera.transform.position.z - this.navio_pos_rel_2.z));
 			
 			reference.transform.eulerAngles = new Vector3(0, 0, 0);
-			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 			ebl2_center.SetPosition(0, reference.transform.position);
-			reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 			ebl2_center.SetPosition(1, reference.transform.position);
-			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 			ebl2_center.SetPosition(2, reference.transform.position);
 			reference.transform.eulerAngles = new Vector3(0, 90, 0);
-			reference.transform.Translate(0.0f, 0.0f, temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, radar.range_list[radar.range_atual] / 60);
 			ebl2_center.SetPosition(3, reference.transform.position);
-			reference.transform.Translate(0.0f, 0.0f, -2 * temp_cone.range_list[temp_cone.range_atual] / 60);
+			reference.transform.Translate(0.0f, 0.0f, -2 * radar.range_list[radar.range_atual] / 60);
 			ebl2_center.SetPosition(4, reference.transform.position);
 		}
 	}
