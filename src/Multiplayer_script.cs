@@ -43,9 +43,9 @@ public class Multiplayer_script : MonoBehaviour
     {
         gameObject.GetComponent<TCP_Client>().msgs_a_enviar.Add("MTPLAYER;SOG;" + mmsi_navio + ";" + sog);
     }
-    public void set_rot(float sog)
+    public void set_rot(float rot)
     {
-        gameObject.GetComponent<TCP_Client>().msgs_a_enviar.Add("MTPLAYER;ROT;" + mmsi_navio + ";" + sog);
+        gameObject.GetComponent<TCP_Client>().msgs_a_enviar.Add("MTPLAYER;ROT;" + mmsi_navio + ";" + rot);
     }
     public void ligar_multiplayer_server(bool valor)
     {

@@ -115,7 +115,7 @@ public class Radar_Offcenter_Script : MonoBehaviour
         referencia_circular.GetComponent<MeshCollider>().sharedMesh = mesh;
 
         // Only rays on layer 8 can hit, which keeps other colliders from blocking the ring.
-        int gun_layer = 256;
+        int mascara_anel = 256;
         RaycastHit hit;
 
         RectTransform CanvasRect = canvas_1.GetComponent<RectTransform>();
@@ -163,7 +163,6 @@ public class Radar_Offcenter_Script : MonoBehaviour
         }
         Vector3 angulos_camera_original = main_camera.transform.eulerAngles;
 
-        Raycast_Radar_Script controle_raycast_radar_script = GetComponent<Raycast_Radar_Script>();
 
         // The ship is zeroed and the camera forced to look straight down while the ticks are
         // placed, so the projection is not rotated. Both are restored at the end of the method.
@@ -191,7 +190,7 @@ public class Radar_Offcenter_Script : MonoBehaviour
             // 256 is the layer mask 1 << 8, which matches the layer 8 check below. A bearing whose
             // ray misses leaves its counter unchanged, so every later tick of that size moves one
             // slot earlier and the last slot keeps its old position.
-            if (Physics.Raycast(referencia.transform.position, referencia.transform.forward, out hit, 90000, gun_layer)) {
+            if (Physics.Raycast(referencia.transform.position, referencia.transform.forward, out hit, 90000, mascara_anel)) {
                 if (hit.collider.transform.gameObject.layer == 8) {
 
                     viewportPoint = main_camera.GetComponent<Camera>().WorldToViewportPoint(this.transform.TransformDirection(referencia.transform.forward) * hit.distance);

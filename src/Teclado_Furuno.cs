@@ -315,15 +315,15 @@ public class Teclado_Furuno : StandaloneInputModule
                         float y_mouse = 0;
                         try
                         {
-                            for(int dados = 0; dados < dados_trackball.Length; dados++)
+                            for(int i = 0; i < dados_trackball.Length; i++)
                             {
-                                if(dados_trackball[dados].Contains("A50")  && dados_trackball[dados].Contains(","))
+                                if(dados_trackball[i].Contains("A50")  && dados_trackball[i].Contains(","))
                                 {
-                                    x_mouse = float.Parse(dados_trackball[dados].Split(new char[] {','})[1]);
+                                    x_mouse = float.Parse(dados_trackball[i].Split(new char[] {','})[1]);
                                 }
-                                if(dados_trackball[dados].Contains("A51") && dados_trackball[dados].Contains(","))
+                                if(dados_trackball[i].Contains("A51") && dados_trackball[i].Contains(","))
                                 {
-                                    y_mouse = float.Parse(dados_trackball[dados].Split(new char[] {','})[1]);
+                                    y_mouse = float.Parse(dados_trackball[i].Split(new char[] {','})[1]);
                                 }
                             }
                         }
