@@ -43,9 +43,9 @@ public class Raycast_Radar_Script : MonoBehaviour {
     private Color32 verde = new Color32(0, 255, 0, 255);
     private Color32 vermelho = new Color32(255, 0, 0, 255);
     private Color32 amarelo = new Color32(255, 255, 0, 255);
-    private Color32 bckground1 = new Color32(16, 0, 102, 255);
-    private Color32 bckground2 = new Color32(0, 0, 0, 255);
-    private Color32 bkground3 = new Color32(0, 61, 28, 255);
+    private Color32 cor_fundo_azul = new Color32(16, 0, 102, 255);
+    private Color32 cor_fundo_preto = new Color32(0, 0, 0, 255);
+    private Color32 cor_fundo_verde = new Color32(0, 61, 28, 255);
     public int erro_prob = 5000;
 
     /// <summary>
@@ -498,27 +498,27 @@ public class Raycast_Radar_Script : MonoBehaviour {
                 mouse_brg_txt.text = (360 + reference.transform.eulerAngles.y - navio.GetComponent<Ship_Script>().hdg).ToString("#000.0").Replace(",", ".") + "º";
             }
         }
-        float dist_dress = Vector3.Distance(reference.transform.position, mouse_world_pos);
+        float dist_mouse = Vector3.Distance(reference.transform.position, mouse_world_pos);
         // Distances are shown in nautical miles (1852 m), with three decimals below 1 NM and two
         // above.
-        if (dist_dress / 1852f < 1) {
-            mouse_dist_txt.text = ((dist_dress / 1852f)).ToString("#0.000").Replace(",", ".");
+        if (dist_mouse / 1852f < 1) {
+            mouse_dist_txt.text = ((dist_mouse / 1852f)).ToString("#0.000").Replace(",", ".");
         }
         else {
-            mouse_dist_txt.text = ((dist_dress / 1852f)).ToString("#0.00").Replace(",", ".");
+            mouse_dist_txt.text = ((dist_mouse / 1852f)).ToString("#0.00").Replace(",", ".");
         }
         // The custom cursor appears only inside the current range circle; with off-centre, the
         // distance is measured from the shifted centre.
         if (offset_img_x == 0 && offset_img_y == 0) {
-			if (dist_dress < range_list[range_atual] && !GetComponent<Ajuste_Simulacao>().canvas_editando.activeSelf) {
+			if (dist_mouse < range_list[range_atual] && !GetComponent<Ajuste_Simulacao>().canvas_editando.activeSelf) {
                 Cursor.SetCursor(cursor_tex, new Vector2(7, 7), CursorMode.Auto);
             } else {
                 Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
             }
         }
         else {
-            dist_dress = Vector3.Distance(reference.transform.position, new Vector3(mouse_world_pos.x + offset_img_x * cos_graus + offset_img_y * sin_graus, 0, mouse_world_pos.z + offset_img_y * cos_graus + offset_img_x * -sin_graus));
-            if (dist_dress < range_list[range_atual]) {
+            dist_mouse = Vector3.Distance(reference.transform.position, new Vector3(mouse_world_pos.x + offset_img_x * cos_graus + offset_img_y * sin_graus, 0, mouse_world_pos.z + offset_img_y * cos_graus + offset_img_x * -sin_graus));
+            if (dist_mouse < range_list[range_atual]) {
                 Cursor.SetCursor(cursor_tex, new Vector2(6.5f, 6.5f), CursorMode.Auto);
             }
             else {
@@ -533,11 +533,11 @@ public class Raycast_Radar_Script : MonoBehaviour {
         float navio_z = sem_gps ? 0 : navio.transform.position.z - gps_scripts.pos_gps.z;
         // The cursor world point is moved back by the off-centre offset and by the ship's
         // displacement from the GPS position before conversion to latitude and longitude.
-        string[] converted_txt = Biblioteca_Utilidades.converter_xz_Lat_Long(new Vector3(mouse_world_pos.x - offset_img_x * cos_graus - offset_img_y * sin_graus-navio_x, 0, mouse_world_pos.z - offset_img_y * cos_graus - offset_img_x * -sin_graus-navio_z), GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
+        string[] lat_long_mouse = Biblioteca_Utilidades.converter_xz_Lat_Long(new Vector3(mouse_world_pos.x - offset_img_x * cos_graus - offset_img_y * sin_graus-navio_x, 0, mouse_world_pos.z - offset_img_y * cos_graus - offset_img_x * -sin_graus-navio_z), GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
         // Minus signs are stripped, so the text from the converter must carry the hemisphere
         // itself.
-        mouse_lat.text = converted_txt[1].Split(',')[0].Replace("-", "");
-        mouse_long.text = converted_txt[1].Split(',')[1].Replace("-", "");
+        mouse_lat.text = lat_long_mouse[1].Split(',')[0].Replace("-", "");
+        mouse_long.text = lat_long_mouse[1].Split(',')[1].Replace("-", "");
 
         hdg_txt.text = (navio.GetComponent<Ship_Script>().hdg).ToString("#000.0").Replace(",", ".");
 
@@ -548,16 +548,16 @@ public class Raycast_Radar_Script : MonoBehaviour {
 		spd_txt.text = (Mathf.Cos(Mathf.Abs(navio.GetComponent<Ship_Script>().hdg - navio.GetComponent<Ship_Script>().cog) * Mathf.PI / 180) * navio.GetComponent<Ship_Script>().sog).ToString("#0.00").Replace(",", ".");
 
 
-        string[] converted_lat = { "", "" };
+        string[] lat_long_navio = { "", "" };
         // The GPS position is used once a fix has set it; before that, the ship's scene position.
         if (!sem_gps) {
-            converted_lat = Biblioteca_Utilidades.converter_xz_Lat_Long(gps_scripts.pos_gps, GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
+            lat_long_navio = Biblioteca_Utilidades.converter_xz_Lat_Long(gps_scripts.pos_gps, GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
         } else {
-            converted_lat = Biblioteca_Utilidades.converter_xz_Lat_Long(navio.transform.position, GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
+            lat_long_navio = Biblioteca_Utilidades.converter_xz_Lat_Long(navio.transform.position, GetComponent<Geolocalidade_Script>().x_origem, GetComponent<Geolocalidade_Script>().z_origem, lat_base, long_base, GetComponent<Geolocalidade_Script>().seletor_localidade.value);
         }
 		
-        lat_txt.text = converted_lat[1].Split(',')[0].Replace("-", "");
-        long_txt.text = converted_lat[1].Split(',')[1].Replace("-", "");
+        lat_txt.text = lat_long_navio[1].Split(',')[0].Replace("-", "");
+        long_txt.text = lat_long_navio[1].Split(',')[1].Replace("-", "");
 
 
 
@@ -594,10 +594,10 @@ public class Raycast_Radar_Script : MonoBehaviour {
                     // the original length.
                     offset_img_y = Mathf.Sqrt(offset_img_y * offset_img_y + offset_img_x * offset_img_x);
                     offset_img_x = 0;
-                    float gradio = Mathf.Sin((main_camera.transform.eulerAngles.y - navio.GetComponent<Ship_Script>().hdg) * Mathf.PI / 180);
-                    float gradio2 = Mathf.Cos((main_camera.transform.eulerAngles.y - navio.GetComponent<Ship_Script>().hdg) * Mathf.PI / 180);
-					offset_img_x = offset_img_y * gradio * gradio;
-					offset_img_y = offset_img_y * gradio2 * gradio2;
+                    float sen_proa = Mathf.Sin((main_camera.transform.eulerAngles.y - navio.GetComponent<Ship_Script>().hdg) * Mathf.PI / 180);
+                    float cos_proa = Mathf.Cos((main_camera.transform.eulerAngles.y - navio.GetComponent<Ship_Script>().hdg) * Mathf.PI / 180);
+					offset_img_x = offset_img_y * sen_proa * sen_proa;
+					offset_img_y = offset_img_y * cos_proa * cos_proa;
 				}
 			}
         }
@@ -658,7 +658,7 @@ public class Raycast_Radar_Script : MonoBehaviour {
         reference.transform.position = new Vector3(navio.transform.position.x, altura_radar, navio.transform.position.z);
 
         List<int> pos_ja_mapeadas = new List<int>();
-        float prob_pulso;
+        float dist_clutter;
         float hit_prob;
         int variacoes = 0;
         RaycastHit hit;
@@ -829,20 +829,20 @@ public class Raycast_Radar_Script : MonoBehaviour {
 				}
 				// Each pitch step also rolls one sea-clutter sample at a random distance of 20 to
 				// 3000.
-				prob_pulso = UnityEngine.Random.Range(20, 3000);
-				hitpos = transform.TransformDirection(reference.transform.forward) * prob_pulso;
+				dist_clutter = UnityEngine.Random.Range(20, 3000);
+				hitpos = transform.TransformDirection(reference.transform.forward) * dist_clutter;
 
 				//Add some noise
 				hit_prob = UnityEngine.Random.Range(1f, ((10000f) / (waves + 0.001f)));
-				hit_prob *= (prob_pulso);
+				hit_prob *= (dist_clutter);
 				// The slider value is normalised against acSeaSliderMax and clamped to 0..1, so
 				// values beyond the maximum give no clutter (f_AcSea = 0).
-				float erro_prob2 = Mathf.Clamp01(erro_prob / acSeaSliderMax);
-				float f_AcSea = Mathf.Pow(1f - erro_prob2, acSeaResponseExponent);
+				float erro_prob_normalizado = Mathf.Clamp01(erro_prob / acSeaSliderMax);
+				float f_AcSea = Mathf.Pow(1f - erro_prob_normalizado, acSeaResponseExponent);
 				// f_dist is 1 at the antenna and falls to 0 at acSeaCloseRadius. Squaring it
 				// confines the gain bonus to close range: at 750 m with the default 1500 it is
 				// 0.25.
-				float f_dist = Mathf.Clamp01(1f - prob_pulso / acSeaCloseRadius);
+				float f_dist = Mathf.Clamp01(1f - dist_clutter / acSeaCloseRadius);
 				// There is no bonus at or below the nominal gain of 8; at gain 12 it is 0.5.
 				float f_ganho = Mathf.Max(0f, ganho_fator / 8f - 1f);
 				float f_close = 1f + f_ganho * f_dist * f_dist * acSeaGanhoCloseFactor;
@@ -1113,15 +1113,15 @@ public class Raycast_Radar_Script : MonoBehaviour {
 
     public void trocar_cor_background() {
         if (cor_atual_fundo == 0) {
-            main_camera.backgroundColor = bckground1;
+            main_camera.backgroundColor = cor_fundo_azul;
             cor_atual_fundo = 1;
         }
         else if (cor_atual_fundo == 1){
-            main_camera.backgroundColor = bkground3;
+            main_camera.backgroundColor = cor_fundo_verde;
             cor_atual_fundo = 2;
         }
         else if (cor_atual_fundo == 2) {
-            main_camera.backgroundColor = bckground2;
+            main_camera.backgroundColor = cor_fundo_preto;
             cor_atual_fundo = 0;
         }
     }
@@ -1247,17 +1247,10 @@ public class Raycast_Radar_Script : MonoBehaviour {
     /// converting screen to world, and its angle is restored at the end.
     /// </summary>
     public void novo_centro() {
-        Vector3 new_ref;
-        new_ref = new Vector3();
-
-        Vector2 pos;
-        pos = new Vector2();
-        pos.x = Input.mousePosition.x;
-        pos.y = Input.mousePosition.y;
         Vector3 angulo = main_camera.transform.eulerAngles;
         main_camera.transform.eulerAngles = new Vector3(90, 0, 0);
 
-        new_ref = main_camera.ScreenToWorldPoint(new Vector3(pos.x, pos.y, main_camera.nearClipPlane));
+        Vector3 new_ref = main_camera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, main_camera.nearClipPlane));
         new_ref = new Vector3(new_ref.x, 0, new_ref.z);
         Vector3 centro = new Vector3(main_camera.transform.position.x, 0, main_camera.transform.position.z);
         float distance_original = Vector3.Distance(new_ref, centro);
@@ -1425,7 +1418,6 @@ public class Raycast_Radar_Script : MonoBehaviour {
         }
         GetComponent<Geolocalidade_Script>().lat_base = lat_base;
         GetComponent<Geolocalidade_Script>().long_base = long_base;
-        GetComponent<Geolocalidade_Script>().lat_base = lat_base;
 
         string[] texto_readed = Biblioteca_Utilidades.abrir_txt("config.txt");
         texto_readed[0] = GetComponent<TCP_Client>().Host + ";" + GetComponent<Geolocalidade_Script>().chuva_wave.Host;
@@ -1452,35 +1444,31 @@ public class Raycast_Radar_Script : MonoBehaviour {
         if (!ship_echo[0].transform.parent.gameObject.activeSelf) {
             return;
         }
-		Vector3 direction = main_camera.transform.eulerAngles;
-
 		RectTransform UI_Element = canvas_1.GetComponent<RectTransform>();
-		Vector2 proportionalPosition;
+		Vector2 ViewPortPoint;
 		
 		float cos_graus = Mathf.Cos(main_camera.transform.eulerAngles.y * 0.0174533f);
 		float sin_graus = Mathf.Sin(main_camera.transform.eulerAngles.y * 0.0174533f);
-		Vector3 ship_pos;
 		for (int i = 0; i < ship_echo.Length; i++) {
 		
 			ship_echo[i].transform.LookAt(navio.transform.position);
 			float dir_ship_echo = ship_echo[i].transform.eulerAngles.y;
 			float cos_1 = Mathf.Cos((dir_ship_echo - main_camera.transform.eulerAngles.y) * 0.0174533f);
 			float sin_1 = Mathf.Sin((dir_ship_echo - main_camera.transform.eulerAngles.y) * 0.0174533f);
-			ship_pos = ship_echo[i].transform.position;
 		
-			proportionalPosition = main_camera.GetComponent<Camera>().WorldToViewportPoint(ship_pos);
+			ViewPortPoint = main_camera.GetComponent<Camera>().WorldToViewportPoint(ship_echo[i].transform.position);
 			
-			Vector2 proportionalPosition_2 = new Vector2(proportionalPosition.x * UI_Element.sizeDelta.x - UI_Element.sizeDelta.x * 0.5f, proportionalPosition.y * UI_Element.sizeDelta.y - UI_Element.sizeDelta.y * 0.5f);
-			int hit_x = (int)Biblioteca_Utilidades.map(proportionalPosition_2.x, -resolucao_x / 2, resolucao_x / 2, 0, img_x);
-			int hit_y = (int)Biblioteca_Utilidades.map(proportionalPosition_2.y, -resolucao_y / 2, resolucao_y / 2, 0, img_y);
+			Vector2 proportionalPosition = new Vector2(ViewPortPoint.x * UI_Element.sizeDelta.x - UI_Element.sizeDelta.x * 0.5f, ViewPortPoint.y * UI_Element.sizeDelta.y - UI_Element.sizeDelta.y * 0.5f);
+			int hit_x = (int)Biblioteca_Utilidades.map(proportionalPosition.x, -resolucao_x / 2, resolucao_x / 2, 0, img_x);
+			int hit_y = (int)Biblioteca_Utilidades.map(proportionalPosition.y, -resolucao_y / 2, resolucao_y / 2, 0, img_y);
 
 			if (hit_x > 2 && hit_y > 2 && hit_x < img_x - 2 && hit_y < img_y - 2) {
 				for (int x = -ganho_fator / 2; x <= ganho_fator / 2; x++) {
 					for (int y = -ganho_fator / 2; y <= ganho_fator / 2; y++) {
 						// Integer division shrinks the own-ship blob at longer ranges, like the
 						// version 0 echo.
-						int x2 = (int)x / (range_atual / 2 + 1);
-						int y2 = (int)y / (range_atual / 2 + 1);
+						int x2 = x / (range_atual / 2 + 1);
+						int y2 = y / (range_atual / 2 + 1);
 						if (hit_x + x2 + (hit_y + y2) * img_x < saida.Length && hit_x + x2 + (hit_y + y2) * img_x >= 0) {
 							if (Mathf.Abs(x2) > 0 || Mathf.Abs(y2) > 0 || (Mathf.Abs(x2) + Mathf.Abs(y2)) >= 2) {
                                 if (y2 * cos_1 >= -x2 * sin_1 - 1)
