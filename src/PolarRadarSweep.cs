@@ -252,7 +252,7 @@ public class PolarRadarSweep : MonoBehaviour
 
         // Maps erro_prob 1..6000 onto 0..1; for example, 3000 gives about 0.5. This value is used
         // only as the sea clutter filter, not as gainMultiplier.
-        float gain = Mathf.Clamp01((radarScript.erro_prob - 1f) / 5999f);
+        float seaFilter = Mathf.Clamp01((radarScript.erro_prob - 1f) / 5999f);
 
         // Rain selection 0..3 becomes 0..1.
         float rainNorm = Mathf.Clamp(radarScript.chuva_selecionada, 0f, 3f) / 3.0f;
@@ -318,10 +318,10 @@ public class PolarRadarSweep : MonoBehaviour
                 for (int jj = 0; jj < elevationSubRays; jj++)
                 {
                     float elPitchDeg = -verticalBeamwidth / 2f + jj * (verticalBeamwidth / (elevationSubRays - 1));
-                    float lobePV = lobeV[jj];
+                    float lobeV_val = lobeV[jj];
 
                     // Combined Gaussian lobe — determines echo brightness
-                    float antennaGain = lobeH_val * lobePV;
+                    float antennaGain = lobeH_val * lobeV_val;
                     // Because the grid spans exactly ±BW/2, the smallest product is 0.5 × 0.5 =
                     // 0.25. This cut therefore removes nothing while both fans keep that span.
                     if (antennaGain < 0.05f) continue;
@@ -417,9 +417,9 @@ public class PolarRadarSweep : MonoBehaviour
             // === Additional clutter and noise (applied per bearing step) ===
 
             // Sea clutter — near-range diffuse returns
-            if (seaClutterIntensity > 0 && gain < 1f)
+            if (seaClutterIntensity > 0 && seaFilter < 1f)
             {
-                PaintSeaClutter(pixelBuffer, imgWidth, imgHeight, bearing, radarOrigin, maxRange, radarColor, cosRot, sinRot, offsetImgX, offsetImgY, gain);
+                PaintSeaClutter(pixelBuffer, imgWidth, imgHeight, bearing, radarOrigin, maxRange, radarColor, cosRot, sinRot, offsetImgX, offsetImgY, seaFilter);
             }
 
             // Rain clutter — scattered noise patches
@@ -544,7 +544,7 @@ public class PolarRadarSweep : MonoBehaviour
         float seaRange = 5000f * seaClutterIntensity;
         if (seaRange <= 0f || seaFilter >= 1f) return;
 
-        // The gain acts as a filter here: at 1 there are no points, and at 0 there are up to 250
+        // The filter (A/C sea): at 1 there are no points, and at 0 there are up to 250
         // per bearing.
         int seaPoints = (int)(250f * seaClutterIntensity * (1f - seaFilter));
         float seaGainScale = Mathf.Clamp01((gainMultiplier * 4f) + 0.2f);
