@@ -584,7 +584,6 @@ public class Geolocalidade_Script : MonoBehaviour {
                             navio_procurado = Instantiate(navio_prefab);
                             navios_npc.Add(navio_procurado);
                             navio_procurado.name = msg_ais[0];
-                            string codigo = msg_ais[0].Split(':')[1];
 
                             // Default hull of 90 × 20 until a static report gives real dimensions.
                             // The scale divisors (45 for beam, 315 for length) map hull meters
@@ -655,8 +654,8 @@ public class Geolocalidade_Script : MonoBehaviour {
                         }
                         else if (navio_procurado != null)
                         {
-                            float dimensao_bow = 0;
-                            float dimensao_stern = 0;
+                            float dimensao_comprimento = 0;
+                            float dimensao_largura = 0;
                             Ship_Script propriedades_navio = navio_procurado.GetComponent<Ship_Script>();
                             for (int j = 0; j < msg_ais.Length; j++)
                             {
@@ -673,16 +672,16 @@ public class Geolocalidade_Script : MonoBehaviour {
                                     // Dimensions come as A:…B:…C:…D:…, so A+B is the length and
                                     // C+D the beam. Both must be non-zero before the hull is
                                     // rescaled.
-                                    dimensao_bow = float.Parse(msg_ais[j].Split(':')[2].Split('B')[0]) + float.Parse(msg_ais[j].Split(':')[3].Split('C')[0]);
-                                    dimensao_stern = float.Parse(msg_ais[j].Split(':')[4].Split('D')[0]) + float.Parse(msg_ais[j].Split(':')[5]);
+                                    dimensao_comprimento = float.Parse(msg_ais[j].Split(':')[2].Split('B')[0]) + float.Parse(msg_ais[j].Split(':')[3].Split('C')[0]);
+                                    dimensao_largura = float.Parse(msg_ais[j].Split(':')[4].Split('D')[0]) + float.Parse(msg_ais[j].Split(':')[5]);
 
                                 }
                             }
-                            if (dimensao_bow != 0 && dimensao_stern != 0)
+                            if (dimensao_comprimento != 0 && dimensao_largura != 0)
                             {
-                                navio_procurado.GetComponent<Ship_Script>().comprimento = dimensao_bow;
-                                navio_procurado.GetComponent<Ship_Script>().largura = dimensao_stern; ;
-                                navio_procurado.transform.localScale = new Vector3(dimensao_stern / 45, 1, dimensao_bow / 315);
+                                navio_procurado.GetComponent<Ship_Script>().comprimento = dimensao_comprimento;
+                                navio_procurado.GetComponent<Ship_Script>().largura = dimensao_largura;
+                                navio_procurado.transform.localScale = new Vector3(dimensao_largura / 45, 1, dimensao_comprimento / 315);
                             }
                         }
                     }
@@ -775,8 +774,7 @@ public class Geolocalidade_Script : MonoBehaviour {
                                 navio_procurado = Instantiate(navio_prefab);
                                 navios_npc.Add(navio_procurado);
                                 navio_procurado.name = "MMSI: " + msg_sar[1] + " ";
-                                string codigo = msg_sar[1];
-                                navio_procurado.GetComponent<Ship_Script>().mmsi_txt = codigo;
+                                navio_procurado.GetComponent<Ship_Script>().mmsi_txt = msg_sar[1];
                                 float comp = float.Parse(msg_sar[3]);
                                 float largu = float.Parse(msg_sar[4]);
                                 navio_procurado.GetComponent<Ship_Script>().comprimento = comp;
@@ -1241,12 +1239,12 @@ public class Geolocalidade_Script : MonoBehaviour {
             float[] xz = Biblioteca_Utilidades.converter_graus_xz(-22.860775f, -43.160095f, lat_base, long_base);
             // Only this chart is offset from the origin. It is placed at its own corner relative
             // to the origin, while the other charts keep their scene position or sit at (0,2,0).
-            float[] xz0nautica_rio = Biblioteca_Utilidades.converter_graus_xz(-23.091667f, -43.318333f, lat_base, long_base);
+            float[] xz_carta_rio = Biblioteca_Utilidades.converter_graus_xz(-23.091667f, -43.318333f, lat_base, long_base);
             // x_origem and z_origem become the scene origin. Every later position is the projected
             // point minus this origin, so they must be set before any ship or beacon is placed.
             x_origem = xz[0];
             z_origem = xz[1];
-            carta_nautica_rio.transform.position = new Vector3(xz0nautica_rio[0] - xz[0], 2, xz0nautica_rio[1] - xz[1]);
+            carta_nautica_rio.transform.position = new Vector3(xz_carta_rio[0] - xz[0], 2, xz_carta_rio[1] - xz[1]);
             carta_nautica_rio.SetActive(true);
         }
         else if (valor == 1)
@@ -1545,15 +1543,15 @@ public class Geolocalidade_Script : MonoBehaviour {
         // Both scale factors are the same fixed value, so every place is projected with one common
         // scale and the distances stay comparable no matter which chart is active. The real
         // lat_base and long_base are not used here.
-        float[] lat_long_inicial = Biblioteca_Utilidades.converter_graus_xz(lat_inicial, long_inicial, 1852, 1852);
+        float[] xz_inicial = Biblioteca_Utilidades.converter_graus_xz(lat_inicial, long_inicial, 1852, 1852);
 
         for (int i = 0; i < latitudes_lugares.Length; i++)
         {
-            float[] lat_long_atual = Biblioteca_Utilidades.converter_graus_xz(latitudes_lugares[i], longitudes_lugares[i], 1852, 1852);
+            float[] xz_lugar = Biblioteca_Utilidades.converter_graus_xz(latitudes_lugares[i], longitudes_lugares[i], 1852, 1852);
 
             // The distance is a Manhattan sum in projected units, not a great-circle distance. It
             // is only good enough to pick the nearest of the listed places.
-            float diff = Mathf.Abs(lat_long_atual[0] - lat_long_inicial[0]) + Mathf.Abs(lat_long_atual[1] - lat_long_inicial[1]);
+            float diff = Mathf.Abs(xz_lugar[0] - xz_inicial[0]) + Mathf.Abs(xz_lugar[1] - xz_inicial[1]);
             // The first pass is taken because menor_diff starts at 0. If the input exactly matches
             // a place, diff becomes 0, and any later place with a positive diff can then replace
             // it.
