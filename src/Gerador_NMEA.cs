@@ -473,9 +473,7 @@ public class Gerador_NMEA : MonoBehaviour
             DIM_B = "0" + DIM_B;
         }
 
-        string DIM = DIM_C+ DIM_D+ DIM_E+ DIM_B;
-
-        nmea += DIM;
+        nmea += DIM_C+ DIM_D+ DIM_E+ DIM_B;
 
 
         // Tipo de Posicionamento
@@ -599,7 +597,6 @@ public class Gerador_NMEA : MonoBehaviour
     string Transformar_6bits(string s)
     {
         string nmea_hex = "";
-        char x;
         int valor = 0, i = 0;
         
         if ((s.Length % 6) == 0)
@@ -622,8 +619,7 @@ public class Gerador_NMEA : MonoBehaviour
                     valor = valor + 48;
                 }
 
-                x = (char)valor;
-                nmea_hex += x;
+                nmea_hex += (char)valor;
                 i+=6;
             }
         }
@@ -837,9 +833,7 @@ public class Gerador_NMEA : MonoBehaviour
             { saida += "3F"; }
         }
 
-        saida = convert_hex_to_byte(saida);
-
-        return saida;
+        return convert_hex_to_byte(saida);
     }
 
     /// <summary>
@@ -880,13 +874,13 @@ public class Gerador_NMEA : MonoBehaviour
        
         string TLL = "$RATLL," + id + ",";
        
-        string lat_long_alvo = alvo.GetComponent<Ship_Script>().lat_txt.Replace("-","");
-        string lat_long_nav = alvo.GetComponent<Ship_Script>().long_txt.Replace("-", "");
+        string lat_alvo = alvo.GetComponent<Ship_Script>().lat_txt.Replace("-","");
+        string long_alvo = alvo.GetComponent<Ship_Script>().long_txt.Replace("-", "");
         
-        float graus_lat = float.Parse(lat_long_alvo.Split('º')[0]);
+        float graus_lat = float.Parse(lat_alvo.Split('º')[0]);
        graus_lat *= 100;
 
-        float graus_long = float.Parse(lat_long_nav.Split('º')[0]);
+        float graus_long = float.Parse(long_alvo.Split('º')[0]);
         // Degrees times 100 plus minutes gives the ddmm.mmm form. Example: 22º54.5' becomes
         // 2254.500.
         graus_long *= 100;
@@ -897,22 +891,22 @@ public class Gerador_NMEA : MonoBehaviour
         // parsing.
         if (Biblioteca_VDE.Biblioteca_Utilidades.verificar_separador())
         {
-            minutos_lat = float.Parse(lat_long_alvo.Split('º')[1].Split('\'')[0].Replace(".", ","));
+            minutos_lat = float.Parse(lat_alvo.Split('º')[1].Split('\'')[0].Replace(".", ","));
         }
         else
         {
-            minutos_lat = float.Parse(lat_long_alvo.Split('º')[1].Split('\'')[0].Replace(",", "."));
+            minutos_lat = float.Parse(lat_alvo.Split('º')[1].Split('\'')[0].Replace(",", "."));
         }
 
         float minutos_long = 0;
 
         if (Biblioteca_VDE.Biblioteca_Utilidades.verificar_separador())
         {
-            minutos_long = float.Parse(lat_long_nav.Split('º')[1].Split('\'')[0].Replace(".", ","));
+            minutos_long = float.Parse(long_alvo.Split('º')[1].Split('\'')[0].Replace(".", ","));
         }
         else
         {
-            minutos_long = float.Parse(lat_long_nav.Split('º')[1].Split('\'')[0].Replace(",", "."));
+            minutos_long = float.Parse(long_alvo.Split('º')[1].Split('\'')[0].Replace(",", "."));
         }
 
        graus_lat += minutos_lat;
