@@ -147,7 +147,7 @@ public class AIS_Script : MonoBehaviour
 
         }
 
-        // This is checked before the new press at 183 is recorded, so the press that completes a
+        // This is checked before the new press below is recorded, so the press that completes a
         // double click does not start another click.
         if (click_duplo)
         {
@@ -175,7 +175,7 @@ public class AIS_Script : MonoBehaviour
                 tempo_alvo = DateTime.Now;
                 // Manual markers are numbered 01, 02 and so on in creation order, and numbers are
                 // never reused after a deletion.
-                alvo_atual.GetComponent<Click_Alvo_Script>().nome_txt.text = (total_alvos + 1).ToString("#00") + "";
+                alvo_atual.GetComponent<Click_Alvo_Script>().nome_txt.text = (total_alvos + 1).ToString("#00");
                 total_alvos++;
                 alvo_atual.GetComponent<Click_Alvo_Script>().tempo_alvo = DateTime.Now;
                 alvo_atual.GetComponent<Click_Alvo_Script>().alvo_click = true;
@@ -358,14 +358,14 @@ public class AIS_Script : MonoBehaviour
         }
     }
 
-    public void preencher_tabela(string nome)
+    public void preencher_tabela(string mmsi)
     {
         GameObject ais = null;
         Vector3 pos_alvo = Vector3.zero;
 
         for (int i = 0; i < ais_list.Count; i++)
         {
-            if (ais_list[i].GetComponent<Click_Alvo_Script>().but_MMSI == nome)
+            if (ais_list[i].GetComponent<Click_Alvo_Script>().but_MMSI == mmsi)
             {
                 ais = ais_list[i];
             }
@@ -376,7 +376,7 @@ public class AIS_Script : MonoBehaviour
         // From then on the lookup below no longer finds it in ais_list.
         if(GetComponent<Multiplayer_script>().multiplayer_on && !GetComponent<Multiplayer_script>().servidor && GetComponent<Multiplayer_script>().mmsi_navio == "" && ais != null)
         {
-            GetComponent<Multiplayer_script>().mmsi_navio = nome;
+            GetComponent<Multiplayer_script>().mmsi_navio = mmsi;
             //apagar o nav e ais
 
             GetComponent<Geolocalidade_Script>().navios_npc.Remove(ais.GetComponent<Click_Alvo_Script>().navio_relacionado);
@@ -395,7 +395,7 @@ public class AIS_Script : MonoBehaviour
         {
             for(int i = 0; i < alvo_list.Count; i++)
             {
-                if(alvo_list[i] && alvo_list[i].GetComponent<Click_Alvo_Script>().but_MMSI == nome){
+                if(alvo_list[i] && alvo_list[i].GetComponent<Click_Alvo_Script>().but_MMSI == mmsi){
                     ais = alvo_list[i];
                 }
             }
@@ -534,8 +534,8 @@ public class AIS_Script : MonoBehaviour
 
         float cog_navio_1;
         float cog_navio_2;
-        float sog_navio_2;
         float sog_navio_1;
+        float sog_navio_2;
 
         if (!alvo_script.alvo_click)
         {
@@ -554,19 +554,17 @@ public class AIS_Script : MonoBehaviour
                 cog_navio_2 = float.Parse(alvo_script.ais_cog.Split('º')[0].Replace(",", "."));
 
             }
-            // Here the ownship speed goes into sog_navio_2 and the target speed into sog_navio_1,
-            // and the loop uses them with the matching courses in that same crossed order.
-            sog_navio_2 = ownship.GetComponent<Ship_Script>().sog;
+            sog_navio_1 = ownship.GetComponent<Ship_Script>().sog;
             if (usar_virgula)
             {
                 // Speed text is cut at the first 'k' (of "knts"), so only the numeric part is
                 // parsed.
-                sog_navio_1 = float.Parse(alvo_script.ais_sog.ToLower().Split('k')[0].Replace(".", ","));
+                sog_navio_2 = float.Parse(alvo_script.ais_sog.ToLower().Split('k')[0].Replace(".", ","));
 
             }
             else
             {
-                sog_navio_1 = float.Parse(alvo_script.ais_sog.ToLower().Split('k')[0].Replace(",", "."));
+                sog_navio_2 = float.Parse(alvo_script.ais_sog.ToLower().Split('k')[0].Replace(",", "."));
 
             }
         }
@@ -574,16 +572,16 @@ public class AIS_Script : MonoBehaviour
         {
             cog_navio_1 = ownship.GetComponent<Ship_Script>().cog;
             cog_navio_2 = alvo_script.navio_relacionado.GetComponent<Ship_Script>().cog;
-            sog_navio_2 = ownship.GetComponent<Ship_Script>().sog;
-            sog_navio_1 = alvo_script.navio_relacionado.GetComponent<Ship_Script>().sog;
+            sog_navio_1 = ownship.GetComponent<Ship_Script>().sog;
+            sog_navio_2 = alvo_script.navio_relacionado.GetComponent<Ship_Script>().sog;
         }
 
         // The CPA search only runs when at least one vessel makes 0.5 kn or more and the two
         // courses or speeds differ; otherwise the relative position never changes and both fields
         // fall through to ">99" below.
-        if (sog_navio_2 >= 0.5f || sog_navio_1 >= 0.5f)
+        if (sog_navio_1 >= 0.5f || sog_navio_2 >= 0.5f)
         {
-            if ((sog_navio_2 != sog_navio_1) || (cog_navio_1 != cog_navio_2))
+            if ((sog_navio_1 != sog_navio_2) || (cog_navio_1 != cog_navio_2))
             {
                 int sinal = 1;
                 float distancia_antiga = 0;
@@ -595,12 +593,12 @@ public class AIS_Script : MonoBehaviour
                 {
                     referencia.transform.position = ownship.transform.position;
                     referencia.transform.eulerAngles = new Vector3(0, cog_navio_1, 0);
-                    referencia.transform.Translate(0, 0, sog_navio_2 * 0.514444f * 60 * i * sinal);
+                    referencia.transform.Translate(0, 0, sog_navio_1 * 0.514444f * 60 * i * sinal);
                     Vector3 pos_navio1 = referencia.transform.position;
 
                     referencia.transform.position = pos_alvo;
                     referencia.transform.eulerAngles = new Vector3(0, cog_navio_2, 0);
-                    referencia.transform.Translate(0, 0, sog_navio_1 * 0.514444f * 60 * i * sinal);
+                    referencia.transform.Translate(0, 0, sog_navio_2 * 0.514444f * 60 * i * sinal);
                     float nova_distancia = Vector3.Distance(referencia.transform.position, pos_navio1);
 
                     if (nova_distancia < menor_distancia)
@@ -643,7 +641,7 @@ public class AIS_Script : MonoBehaviour
                         cpa_target.text = (menor_distancia / 1852).ToString("#0.000").Replace(",", ".") + " NM";
                         // menor_minuto is an int, so the division truncates; for example 135
                         // minutes gives 02:15.
-                        int horas = Mathf.FloorToInt(menor_minuto / 60);
+                        int horas = menor_minuto / 60;
                         int minutos = menor_minuto % 60;
                         if (sinal == 1)
                         {
@@ -665,7 +663,7 @@ public class AIS_Script : MonoBehaviour
                     if (menor_minuto != -1 && n_minutos > 0)
                     {
                         cpa_ais.text = (menor_distancia / 1852).ToString("#0.000").Replace(",", ".") + " NM";
-                        int horas = Mathf.FloorToInt(menor_minuto / 60);
+                        int horas = menor_minuto / 60;
                         int minutos = menor_minuto % 60;
                         if (sinal == 1)
                         {
