@@ -66,11 +66,11 @@ public class Ajuste_Simulacao : MonoBehaviour
         {
             // The screen point is projected at a depth equal to the chart camera's height. For a
             // camera looking straight down, this lands the point at ground level.
-            Vector3 pos_ = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
-            pos_ = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_);
+            Vector3 pos_mouse = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
+            pos_mouse = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_mouse);
             // Zero is used as "no position chosen" elsewhere, so a pick exactly at the world
             // origin counts as no pick.
-            pos_atual = new Vector3(pos_.x, 0, pos_.z);
+            pos_atual = new Vector3(pos_mouse.x, 0, pos_mouse.z);
             camera_carta.SetActive(false);
             canvas_principal.SetActive(true);
             canvas_editando.SetActive(true);
@@ -100,10 +100,10 @@ public class Ajuste_Simulacao : MonoBehaviour
             // range, the one with the highest index wins.
             if (Input.GetMouseButtonDown(0))
             {
-                Vector3 pos_ = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
-                pos_ = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_);
+                Vector3 pos_mouse = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
+                pos_mouse = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_mouse);
                 // Route points sit at height 10 so the markers are drawn above the chart.
-                pos_atual = new Vector3(pos_.x, 10, pos_.z);
+                pos_atual = new Vector3(pos_mouse.x, 10, pos_mouse.z);
                 for(int i = 0; i < rotas_atuais_obj.Count; i++)
                 {
                     if (Vector3.Distance(pos_atual, rotas_atuais_obj[i].transform.position)<50)
@@ -116,9 +116,9 @@ public class Ajuste_Simulacao : MonoBehaviour
             // the same click drops the marker instead.
             if (Input.GetMouseButtonDown(1) && ponto_alterando == -1)
             {
-                Vector3 pos_ = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
-                pos_ = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_);
-                pos_atual = new Vector3(pos_.x, 10, pos_.z);
+                Vector3 pos_mouse = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
+                pos_mouse = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_mouse);
+                pos_atual = new Vector3(pos_mouse.x, 10, pos_mouse.z);
 
                 // New routes are built at index rota_qtd, which assumes nova_rota appended that
                 // list. Existing routes are built at rota_editando.
@@ -166,9 +166,9 @@ public class Ajuste_Simulacao : MonoBehaviour
             // this marker and the next marker's segment are redrawn.
             if (ponto_alterando != -1)
             {
-                Vector3 pos_ = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
-                pos_ = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_);
-                pos_atual = new Vector3(pos_.x, 10, pos_.z);
+                Vector3 pos_mouse = new Vector3(Input.mousePosition.x, Input.mousePosition.y, camera_carta.transform.position.y);
+                pos_mouse = camera_carta.GetComponent<Camera>().ScreenToWorldPoint(pos_mouse);
+                pos_atual = new Vector3(pos_mouse.x, 10, pos_mouse.z);
                 rotas_atuais_obj[ponto_alterando].transform.position = pos_atual;
                 if (ponto_alterando>0)
                 {
